@@ -1,0 +1,7 @@
+namespace DalteLix.Fiscal.Modelo
+{
+    public class lacres
+    {
+        public string nLacre { get; set; }
+    }
+}

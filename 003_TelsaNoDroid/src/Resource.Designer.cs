@@ -1,0 +1,17 @@
+#pragma warning disable 1591
+
+namespace TelsaNo.Droid {
+	
+	
+	// <summary>
+	// Recurso de clase que se usará en el código.
+	// </summary>
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
+	public partial class Resource {
+		
+		static Resource() {
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+	}
+}
+#pragma warning restore 1591
