@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
-using DalteLix.Fiscal.Dados;
 using DalteLix.Fiscal.Modelo;
 using DalteLix.Fiscal.Util;
 using MemoryStream = System.IO.MemoryStream;

@@ -3,20 +3,20 @@ using DalteLix.Fiscal.Modelo;
 using System;
 using System.Linq;
 using System.Xml;
-using static DalteLix.Fiscal.DLinQ.DBInterface;
 using static DalteLix.Fiscal.Util.EnumeradoresU;
 using static DalteLix.Fiscal.Util.ConversoesU;
-using static DalteLix.Fiscal.Util.FuncoesU;
-using static DalteLix.Fiscal.Util.ConsultorU;
 using static DalteLix.Fiscal.Util.ValidacoesU;
 using static DalteLix.Fiscal.Util.FuncoesApoioU;
-using static DalteLix.Fiscal.Util.FormatadoresU;
 using static System.Math;
 
 namespace DalteLix.Fiscal.Negocio
 {
     public partial class GerenciaIntegracaoDFe : IDisposable
 	{
+        private static bool EhStrValida(string valor) => valor.EhStrValida();
+        private static bool EhNum(string numero, TipoConversao tipoConversao) => numero.EhNum(tipoConversao);
+        private static int ParaInt(string numero) => numero.ParaInt();
+
         #region XML16
 
         private void XML16_NFeXml_Prog_PreencherDadosPorTagRetirada(string xmlCons)

@@ -1,6 +1,4 @@
-using DalteLix.Fiscal.Excecoes;
 using DalteLix.Fiscal.Modelo;
-using DalteLix.Fiscal.Negocio.Validacoes.Excecoes;
 using DalteLix.Fiscal.Util;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,12 @@
+namespace DalteLix.Fiscal.Modelo
+{
+    public class COFINSOutr : COFINSBase
+    {
+        public string CST { get; set; }
+        public decimal? vBC { get; set; }
+        public decimal? pCOFINS { get; set; }
+        public decimal? qBCProd { get; set; }
+        public decimal? vAliqProd { get; set; }
+        public decimal? vCOFINS { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace DalteLix.Fiscal.Modelo
+{
+    public class ICMSSN202 : ICMSBase
+    {
+        public int orig { get; set; }
+        public string CSOSN { get; set; }
+        public int modBCST { get; set; }
+        public decimal? pMVAST { get; set; }
+        public decimal? pRedBCST { get; set; }
+        public decimal vBCST { get; set; }
+        public decimal pICMSST { get; set; }
+        public decimal vICMSST { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace DalteLix.Fiscal.Modelo
+{
+    public class refNF
+    {
+        public string cUF { get; set; }
+        public string AAMM { get; set; }
+        public string CNPJ { get; set; }
+        public string mod { get; set; }
+        public string serie { get; set; }
+        public string nNF { get; set; }
+    }
+}
