@@ -42,7 +42,7 @@ namespace TelsaNo
             Global.PermissaoLocalizacaoOK = false;
             Global.DataUltimoEnvioLocalizacao = new DateTime(2021,01,01);
             Global.UsaRennonorPay = false;
-            Global.ShiPayEndPoint = "https://api.shipay.com.br/";
+            Global.ShiPayEndPoint = Global.ShiPayEndPoint ?? "https://api.shipay.com.br/";
             Global.AppEntrega = true;
             Global.UsaNFCe = false;
             Global.UsaNFe = false;
@@ -51,7 +51,7 @@ namespace TelsaNo
             // Falls back to an empty string so the version comparison below never compares against
             // null.
             Global.VersaoAPP = AppInfo.VersionString != null ? AppInfo.VersionString : "";
-            Global.Uri = "https://api.entregas.example/api/";
+            Global.Uri = Global.Uri ?? "https://api.entregas.example/api/";
             // Login data saved under the older keys is discarded; only xUsuariov2 is restored.
             if (Current.Properties.ContainsKey("xUsuario"))
             {

@@ -8,6 +8,9 @@ namespace DalteLix.Fiscal.Integrador
     /// </summary>
     public class IntegracaoS
     {
+        public static string UrlProducao { get; set; } = "https://app.invoicy.com.br/arecepcao.aspx?WSDL";
+        public static string UrlHomologacao { get; set; } = "https://homolog.invoicy.com.br/arecepcao.aspx?wsdl";
+
         public async System.Threading.Tasks.Task<RetornoM> AbrirComunicaoAsync(EnumeradoresU.TipoAmbiente tipoAmbiente,
                                                                                  string xmlEnvio,
                                                                                  string chaveParceiro,
@@ -24,11 +27,11 @@ namespace DalteLix.Fiscal.Integrador
                 // to homolog.
                 if (tipoAmbiente == EnumeradoresU.TipoAmbiente.Producao)
                 {
-                    url = "https://app.invoicy.com.br/arecepcao.aspx?WSDL";
+                    url = UrlProducao;
                 }
                 else
                 {
-                    url = "https://homolog.invoicy.com.br/arecepcao.aspx?wsdl";
+                    url = UrlHomologacao;
                 }
                 retorno = await EnvioManual(url, xmlEnvio, chaveParceiro, chaveAcesso, parametros, tipoComunicacao, timeOutComunicacaoInvoicy);
             }

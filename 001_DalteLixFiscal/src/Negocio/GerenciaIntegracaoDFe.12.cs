@@ -454,7 +454,7 @@ namespace DalteLix.Fiscal.Negocio
             RetornoM = new RetornoM();
             try
             {
-                if ((nfe.infNFe == null) || InstanciaContingenciaIniciada)
+                if ((nfe.infNFe == null) || !InstanciaContingenciaIniciada)
                     throw new Exception("Instância não iniciada para a contingência offline");
                 //Caso seja iniciada precisa checar da SEFAZ para saber se:
                 //A nota anterior fora emitida OK antes da queda do sistema;

@@ -118,7 +118,7 @@ namespace DalteLix.Fiscal.Negocio
                 else
                 {
                     xmlCons = xmlCompleto;
-                    chave =FuncoesApoioU.CapturarChaveXml(xmlCompleto);
+                    chave = Controle.Chave = FuncoesApoioU.CapturarChaveXml(xmlCompleto);
                 }
 
                 // Section order matters: emit and ide fill the model before dest, which reads
@@ -309,8 +309,7 @@ namespace DalteLix.Fiscal.Negocio
             if (ValidacoesU.EhData(conteudo)) dhcont = ConversoesU.ParaData(conteudo);
 
             conteudo = FuncoesApoioU.ProcurarValorTag(tagIde, "xJust");
-            // xJust is kept only when it is numeric; any other text becomes null.
-            var xjust = ValidacoesU.EhNum(conteudo, EnumeradoresU.TipoConversao.Inteiro) ? conteudo : null;
+            var xjust = ValidacoesU.EhStrValida(conteudo) ? conteudo : null;
 
 
             OBJ02_IniciarDadosNFe(cUf, natOp, serie, nNf, dhEmi, dhsaiEnt, cmunFG, idDest, tpindFinal, tpindPres,

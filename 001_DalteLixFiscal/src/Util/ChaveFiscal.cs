@@ -112,8 +112,6 @@ namespace DalteLix.Fiscal.Util
             int _serie = int.Parse(chaveNfe.Substring(22, 3));
             long _nNF = long.Parse(chaveNfe.Substring(25, 9));
             int _tpEmis = int.Parse(chaveNfe.Substring(34, 1));
-            // Parsing drops leading zeros, so the key segment "00000735" comes back in cNF as
-            // "735".
             int _codigoNumerico = int.Parse(chaveNfe.Substring(35, 8));
             int _cdv = chaveNfe.Substring(43, 1).ParaInt();
 
@@ -126,7 +124,7 @@ namespace DalteLix.Fiscal.Util
                 serie = _serie,
                 nNF = _nNF,
                 tpEmis = _tpEmis,
-                cNF = _codigoNumerico.ToString(),
+                cNF = _codigoNumerico.ToString("D8"),
                 cDV = _cdv
             };
             return chave;

@@ -17,6 +17,14 @@ namespace TelsaNo.Models
         public static string TipoEmpresa { get; set; }
         public static int CodUsuario { get; set; }
         public static string Uri { get; set; }
+        /// <summary>
+        /// Server addresses; the host may point them elsewhere before App is created.
+        /// </summary>
+        public static string UriMobileApi { get; set; } = "https://mobileapi.example/";
+        public static string UriViaCep { get; set; } = "https://viacep.com.br/";
+        public static string UriTabelaIBPT { get; set; } = "http://www.tabelas-fiscais.example/";
+        public static string SmtpHost { get; set; } = "smtp.gmail.com";
+        public static int SmtpPorta { get; set; } = 587;
         public static string IdOneSignal { get; set; }
         public static int Alteracao { get; set; }
         public static string TipoAlteracao { get; set; }

@@ -55,8 +55,8 @@ namespace TelsaNo.Utils
                        else
                            saudacaoDia = "Boa noite";
 
-                       smtp.Host = "smtp.gmail.com";
-                       smtp.Port = 587;
+                       smtp.Host = Models.Global.SmtpHost;
+                       smtp.Port = Models.Global.SmtpPorta;
                        smtp.EnableSsl = true;
                        smtp.UseDefaultCredentials = false;
                        smtp.Credentials = new NetworkCredential("nfe@mailer.example", "SMTP_PASSWORD");
@@ -116,8 +116,8 @@ namespace TelsaNo.Utils
                         else
                             saudacaoDia = "Boa noite";
 
-                        smtp.Host = "smtp.gmail.com";
-                        smtp.Port = 587;
+                        smtp.Host = Models.Global.SmtpHost;
+                        smtp.Port = Models.Global.SmtpPorta;
                         smtp.EnableSsl = true;
                         smtp.UseDefaultCredentials = false;
                         smtp.Credentials = new NetworkCredential("nfe@mailer.example", "SMTP_PASSWORD");

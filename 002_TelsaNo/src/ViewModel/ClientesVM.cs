@@ -38,7 +38,7 @@ namespace TelsaNo.ViewModel
 
                     using (HttpClient _cliente = new HttpClient())
                     {
-                        string strUri = string.Format("http://mobileapi.example/api/clientes/pesquisar/?empresa={0}&texto={1}", empresa, conteudo);
+                        string strUri = string.Format(Global.UriMobileApi + "api/clientes/pesquisar/?empresa={0}&texto={1}", empresa, conteudo);
                         // A JSON "null" body deserializes to null, so callers can get null rather
                         // than an empty list.
                         result = (JsonConvert.DeserializeObject<List<ClientesModel>>(await _cliente.GetStringAsync(strUri)));
@@ -79,7 +79,7 @@ namespace TelsaNo.ViewModel
 
                     using (HttpClient _cliente = new HttpClient())
                     {
-                        string strUri = string.Format("https://mobileapi.example/api/precos/get/{0}/{1}", empresa, CodCliente);
+                        string strUri = string.Format(Global.UriMobileApi + "api/precos/get/{0}/{1}", empresa, CodCliente);
                         precos = (JsonConvert.DeserializeObject<List<ClientesPreco>>(await _cliente.GetStringAsync(strUri)));
                     }
 
@@ -120,7 +120,7 @@ namespace TelsaNo.ViewModel
                     {
                         // dataHora is placed into a path segment unencoded, so it must not contain
                         // '/' or other characters that would split the route.
-                        string strUri = string.Format("https://mobileapi.example/api/precos/get/todos/{0}/{1}/skip/{2}/take/{3}", empresa, dataHora, skip, take);
+                        string strUri = string.Format(Global.UriMobileApi + "api/precos/get/todos/{0}/{1}/skip/{2}/take/{3}", empresa, dataHora, skip, take);
                         precos = (JsonConvert.DeserializeObject<List<ClientesPreco>>(await _cliente.GetStringAsync(strUri)));
                     }                
 

@@ -19,7 +19,7 @@ namespace TelsaNo.ViewModel
         {
             EnderecosModel endereco = new EnderecosModel();
 
-            string strUri = "https://viacep.com.br/ws/"+cep+"/json/";
+            string strUri = Models.Global.UriViaCep + "ws/"+cep+"/json/";
 
             try
             {

@@ -3,7 +3,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using TelsaNo.Enum.WalletEnum;
+using static TelsaNo.Enum.WalletEnum;
 using TelsaNo.Models;
 using TelsaNo.Utils;
 

@@ -2,7 +2,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TelsaNo.Models;
-using TelsaNo.Classes;
 
 namespace TelsaNo.Views
 {

@@ -10,7 +10,6 @@ using TelsaNo.Models;
 using TelsaNo.ViewModel;
 using TelsaNo.Utils;
 using Microsoft.AppCenter.Crashes;
-using TelsaNo.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,5 @@
 using System;
 using TelsaNo.Models;
-using TelsaNo.Services;
 using TelsaNo.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,11 +1,8 @@
 using System;
 using TelsaNo.ViewModel;
-using TelsaNo.Repository;
 using TelsaNo.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using TelsaNo.Services;
-using TelsaNo.Controls;
 using Xamarin.Essentials;
 
 namespace TelsaNo.Views

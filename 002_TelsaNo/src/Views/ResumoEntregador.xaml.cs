@@ -12,7 +12,6 @@ using TelsaNo.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SkiaSharp;
-using SkiaSharp.Examples.Demos.Shared;
 using System.Net.Http;
 using TelsaNo.Utils;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TelsaNo.Model;
-using TelsaNo.Repository;
 using TelsaNo.Utils;
 using TelsaNo.ViewModel;
 using Xamarin.Forms;

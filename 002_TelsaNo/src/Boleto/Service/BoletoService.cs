@@ -11,7 +11,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using TelsaNo.Boleto.Model;
 using TelsaNo.Models;
-using TelsaNo.NFCe.Service.Util;
+using static TelsaNo.NFCe.Service.Util;
 
 namespace TelsaNo.Boleto.Service
 {

@@ -2,7 +2,6 @@ using System;
 using SQLite;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using System.ComponentModel.DataAnnotations.Schema;
 using TelsaNo.NFCe.Service;
 
 namespace TelsaNo.NFCe.Model

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using TelsaNo.Models;
 using TelsaNo.NFCe.Model;
 using TelsaNo.Utils;
-using Util;
+using static TelsaNo.NFCe.Service.Util;
 
 namespace TelsaNo.NFCe.Service
 {

@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using TelsaNo.Models;
 using TelsaNo.NFCe.Model;
-using Util;
+using static TelsaNo.NFCe.Service.Util;
 
 namespace TelsaNo.NFCe.Service
 {

@@ -7,19 +7,10 @@ using Acr.UserDialogs;
 using InTheHand.Net;
 using InTheHand.Net.Sockets;
 using InTheHand.Net.Bluetooth;
-using InTheHand.Net.Bluetooth.AttributeIds;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using TelsaNo.Models;
 using Newtonsoft.Json;
-using DalteLix.Fiscal.ACBR;
-using DalteLix.Fiscal.ACBR.Enums;
-using DalteLix.Fiscal.Classes.Base;
-using DalteLix.Fiscal.Classes.SAT;
-using DalteLix.Fiscal.Classes.Compartilhado;
-using DalteLix.Fiscal.Validadores;
-using DalteLix.Fiscal.Converter;
-using DalteLix.Fiscal.Validadores.Compartilhado;
 
 namespace TelsaNo.NFCe.Service
 {
@@ -133,7 +124,7 @@ namespace TelsaNo.NFCe.Service
                 // stays responsive.
                 await Task.Run(() =>
                 {
-                    string url = $"http://www.tabelas-fiscais.example/arquivos/TabelaIBPT{uf}.csv";
+                    string url = $"{Global.UriTabelaIBPT}arquivos/TabelaIBPT{uf}.csv";
                     // The file name drops the state code, so each download overwrites the previous
                     // state's table.
                     string saveTo = Path.Combine(Global.PathArquivosApp, "TabelaIBPT.csv");

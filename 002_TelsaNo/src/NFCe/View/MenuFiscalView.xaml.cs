@@ -7,7 +7,7 @@ using TelsaNo.Boleto.Service;
 using TelsaNo.Models;
 using TelsaNo.NFCe.Model;
 using TelsaNo.NFCe.Service;
-using TelsaNo.NFCe.Service.Util;
+using static TelsaNo.NFCe.Service.Util;
 using TelsaNo.NFe.Service;
 using TelsaNo.Utils;
 using TelsaNo.ViewModel;

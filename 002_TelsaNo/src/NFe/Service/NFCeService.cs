@@ -1,10 +1,8 @@
-using DalteLix.Fiscal.Exceptions;
 using DalteLix.Fiscal.Integrador;
 using DalteLix.Fiscal.Negocio;
 using DalteLix.Fiscal.Negocio.Impressao.Bluetooth;
 using DalteLix.Fiscal.Negocio.Impressao.EscPos;
 using DalteLix.Fiscal.Util;
-using DalteLix.Fiscal.Util.ExternalDependency.Impressao.Extensao;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -14,9 +12,8 @@ using System.Threading.Tasks;
 using TelsaNo.Models;
 using TelsaNo.NFCe.Model;
 using TelsaNo.NFCe.Service;
-using TelsaNo.NFCe.Service.Util;
+using static TelsaNo.NFCe.Service.Util;
 using TelsaNo.NFCe.View;
-using TelsaNo.View.Contrato;
 using TelsaNo.ViewModel;
 using Xamarin.Forms;
 using static TelsaNo.NFCe.Model.CupomModel;
@@ -82,11 +79,11 @@ namespace TelsaNo.NFe.Service
         }
 
         /// <summary>
-        /// Cancels a model 65 invoice. It returns true only when the event status is 101, returns
+        /// Cancels an invoice of the model (65 unless NFeService passes 55). It returns true only when the event status is 101, returns
         /// false when no status code comes back, and throws on any other code. The cancellation
         /// receipt is printed and unsynced coupons are exported.
         /// </summary>
-        public static async Task<bool> CancelarNFe(long nNF, int serie)
+        public static async Task<bool> CancelarNFe(long nNF, int serie, int modelo = 65)
         {
             try
             {
@@ -95,7 +92,7 @@ namespace TelsaNo.NFe.Service
 
                 ExibirDialog.Show("Cancelando Cupom Fiscal. Aguarde . . .");
 
-                StartObj(65);
+                StartObj(modelo);
 
                 var dadosEmp = App.Database.GetDadosEmpresa().Result.FirstOrDefault();
 
@@ -125,7 +122,7 @@ namespace TelsaNo.NFe.Service
 
                         // The local coupon is marked cancelled before printing, so a printer
                         // failure does not leave it marked active.
-                        await App.Database.CancelarCupom(nNF, 65, serie);
+                        await App.Database.CancelarCupom(nNF, modelo, serie);
 
 
                         await GerenciaImpressao.ConectarAsync(Models.Global.NomeImpressora, Models.Global.TipoImpressora);
@@ -142,7 +139,7 @@ namespace TelsaNo.NFe.Service
                             {
                                 var dadosFiscaisService = new DadosFiscaisService();
 
-                                await dadosFiscaisService.ExportarDadosFiscais(cupom, "NFCe");
+                                await dadosFiscaisService.ExportarDadosFiscais(cupom, modelo == 65 ? "NFCe" : "NFe");
                             }
                         }
 
@@ -182,7 +179,7 @@ namespace TelsaNo.NFe.Service
 
                 ExibirDialog.Show("Consultando Última nota Emitida. Aguarde . . .");
 
-                StartObj(65);
+                StartObj(Convert.ToInt32(modelo));
 
                 await docDFe.FNC04_ConsultarNotaAsync(serie);
 
@@ -213,14 +210,14 @@ namespace TelsaNo.NFe.Service
         /// with their own messages, and any status other than 100 or 110 is refused as not
         /// authorised.
         /// </summary>
-        public static async Task<int> ImprimirSegundaVia(long nNF, int serie)
+        public static async Task<int> ImprimirSegundaVia(long nNF, int serie, int modelo = 65)
         {
             try
             {
                 if (!TelsaNo.NFCe.Service.Util.Conectivity.Isconected())
                     throw new ArgumentException("Verifique sua conexão com a internet e tente novamente!");
 
-                StartObj(65);
+                StartObj(modelo);
 
                 ExibirDialog.Show("Consultando Nota Fiscal. Aguarde . . .");
 
@@ -278,14 +275,14 @@ namespace TelsaNo.NFe.Service
         /// Voids the numbers from nNF to nNFFinal. It returns true only when the event status is
         /// 102, and any exception, including a missing connection, becomes false.
         /// </summary>
-        public static async Task<bool> InutilizarNFe(long nNF, long nNFFinal, int serie)
+        public static async Task<bool> InutilizarNFe(long nNF, long nNFFinal, int serie, int modelo = 65)
         {
             try
             {
                 if (!TelsaNo.NFCe.Service.Util.Conectivity.Isconected())
                     throw new ArgumentException("Verifique sua conexão com a internet e tente novamente!");
 
-                StartObj(65);
+                StartObj(modelo);
 
                 var dadosEmp = App.Database.GetDadosEmpresa().Result.FirstOrDefault();
 
@@ -309,11 +306,11 @@ namespace TelsaNo.NFe.Service
         }
 
         /// <summary>
-        /// Builds, sends, stores, syncs and prints one NFC-e for a delivery order. Every failed or
+        /// Builds, sends, stores, syncs and prints one NFC-e (or NF-e, modelo 55) for a delivery order. Every failed or
         /// rejected outcome throws ArgumentException with a user message, and the method returns
         /// the last service reply only on success.
         /// </summary>
-        public static async Task<RetornoM> EmitirNFe(Entregas pedido, bool consumidorFinal = false, bool opCombustivel = false, bool outrassaidas = false)
+        public static async Task<RetornoM> EmitirNFe(Entregas pedido, bool consumidorFinal = false, bool opCombustivel = false, bool outrassaidas = false, int modelo = 65)
         {
             RetornoM retorno = null;
 
@@ -359,11 +356,11 @@ namespace TelsaNo.NFe.Service
 
                 #endregion
 
-                // .Result blocks on the database tasks. A missing model 65 series aborts emission
+                // .Result blocks on the database tasks. A missing series for the model aborts emission
                 // before any service call.
-                var numFiscal = App.Database.GetSerieFiscal(65).Result;
+                var numFiscal = App.Database.GetSerieFiscal(modelo).Result;
                 if (numFiscal == null)
-                    throw new ArgumentException("Numeração Fiscal não habilitada para modelo de documento 65 (NF-e).\nEntre em contato com a " + Models.Global.NomeEmpresaWhiteLabel + ".");
+                    throw new ArgumentException($"Numeração Fiscal não habilitada para modelo de documento {modelo}.\nEntre em contato com a " + Models.Global.NomeEmpresaWhiteLabel + ".");
 
                 var nSerie = numFiscal.Serie;
                 long nNF = numFiscal.Numero;
@@ -371,7 +368,7 @@ namespace TelsaNo.NFe.Service
                 if (string.IsNullOrEmpty(nNF.ToString()))
                     nNF = 0;
 
-                var ultCupomGerado = App.Database.GetUltimoNumeroCupomModel(65, nSerie).Result;
+                var ultCupomGerado = App.Database.GetUltimoNumeroCupomModel(modelo, nSerie).Result;
                 if (ultCupomGerado != null)
                 {
                     long nNfUltCupomGerado = ultCupomGerado.Numero;
@@ -382,7 +379,7 @@ namespace TelsaNo.NFe.Service
                 }
 
                 //sefaz
-                int ultimoNumeroNFCe = await NFeService.ConsultarUltimoNumeroEmitidoInvoicy(nSerie, 65);
+                int ultimoNumeroNFCe = await NFeService.ConsultarUltimoNumeroEmitidoInvoicy(nSerie, modelo);
                 if (!string.IsNullOrEmpty(ultimoNumeroNFCe.ToString()) && nNF < ultimoNumeroNFCe)
                 {
                     nNF = ultimoNumeroNFCe;
@@ -392,7 +389,7 @@ namespace TelsaNo.NFe.Service
                 int vendaContador = 1;
 
                 // The next number is one past the highest of three sources: the local fiscal
-                // series, the last locally stored coupon for model 65 and this series, and the
+                // series, the last locally stored coupon for the model and this series, and the
                 // last number the service reports. With local 120, stored 118 and service 125, the
                 // invoice is issued as 126.
                 nNF = nNF + 1;
@@ -407,7 +404,7 @@ namespace TelsaNo.NFe.Service
 
                 try
                 {
-                    StartObj(65);
+                    StartObj(modelo);
 
                     var dadosEmp = App.Database.GetDadosEmpresa().Result.FirstOrDefault();
 
@@ -463,7 +460,7 @@ namespace TelsaNo.NFe.Service
                               dataempresa,
                               null,
                               Convert.ToInt32(dadosEmp.CodMunicipio),
-                              1, 1, 1, 1, 0, 1, 5,
+                              1, 1, 1, 1, 0, 1, modelo == 65 ? 5 : (int?)null,
                               null,
                               null);
 
@@ -796,10 +793,10 @@ namespace TelsaNo.NFe.Service
                     if (new List<String>() { "SC", "MS", "PR", "TO", "AM", "PE" }.Contains(dadosEmp.Uf.ToUpper()))
                     {
                         docDFe.OBJ23_1_NOVO_ResponsavelTecnico(
-                                    CNPJ: "11222333000181",
-                                    Contato: "Contato Responsavel",
-                                    Email: "contato@responsavel.example",
-                                    Telefone: "11900000000");
+                                    cnpj: "11222333000181",
+                                    xContato: "Contato Responsavel",
+                                    email: "contato@responsavel.example",
+                                    fone: "11900000000");
 
                         retorno = docDFe.RetornoM;
                     }
@@ -878,7 +875,8 @@ namespace TelsaNo.NFe.Service
 
                     // The QR code URL is built only after all invoice data has been set, just
                     // before emission.
-                    docDFe.OBJ23_2_NOVO_UrlQRCode();
+                    if (modelo == 65)
+                        docDFe.OBJ23_2_NOVO_UrlQRCode();
 
                     await docDFe.FNC01_EmitirAsync();
 
@@ -888,7 +886,7 @@ namespace TelsaNo.NFe.Service
 
                     // Model, series and number are set before the status checks, so every saved
                     // coupon, including a rejected one, records the number that was used.
-                    cupom.Modelo = 65;
+                    cupom.Modelo = modelo;
                     cupom.Serie = nSerie;
                     cupom.Numero = nNF;
 
@@ -898,7 +896,7 @@ namespace TelsaNo.NFe.Service
                     // The stored fiscal number advances as soon as transmission returns code "1",
                     // before the document status is checked. A number that was rejected, cancelled
                     // or voided is therefore never offered again.
-                    await App.Database.UpdateNumeroFiscal(nNF, 65, nSerie);
+                    await App.Database.UpdateNumeroFiscal(nNF, modelo, nSerie);
 
                     Situacao situacao = new Situacao();
 
@@ -927,7 +925,7 @@ namespace TelsaNo.NFe.Service
                         if (Conectivity.Isconected())
                         {
                             var dadosFiscaisService = new DadosFiscaisService();
-                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, "NFCe");
+                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, modelo == 65 ? "NFCe" : "NFe");
                         }
 
                         throw new ArgumentException(string.Format("A Sefaz pode está apresentando instabilidade nesse momento. Impossível imprimir o Danfe.\nTente novamente mais tarde!.\nPedido: {0} NFCe: {1}/{2}\n\nErro:\n{3} - {4}.\n\nStatus do Documento:\n{5} - {6}.", cupom.Pedido, nNF, nSerie, retornoError?.CodigoPrincipal, retornoError?.DescricaoPrincipal, situacao?.SitCodigo, situacao?.SitDescricao));
@@ -961,7 +959,7 @@ namespace TelsaNo.NFe.Service
                         if (Conectivity.Isconected())
                         {
                             var dadosFiscaisService = new DadosFiscaisService();
-                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, "NFCe");
+                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, modelo == 65 ? "NFCe" : "NFe");
                         }
 
                         throw new ArgumentException(string.Format("Ocorreu um erro durante a transmissão da NFCe.\nPedido: {0} NFCe: {1}/{2}\n\nErro:\n{3} - {4}.\n\nStatus do Documento:\n{5} - {6}.", cupom.Pedido, nNF, nSerie, retornoError?.CodigoPrincipal, retornoError?.DescricaoPrincipal, situacao?.SitCodigo, situacao?.SitDescricao));
@@ -999,7 +997,7 @@ namespace TelsaNo.NFe.Service
                         if (Conectivity.Isconected())
                         {
                             var dadosFiscaisService = new DadosFiscaisService();
-                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, "NFCe");
+                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, modelo == 65 ? "NFCe" : "NFe");
                         }
 
 
@@ -1018,7 +1016,7 @@ namespace TelsaNo.NFe.Service
                         if (Conectivity.Isconected())
                         {
                             var dadosFiscaisService = new DadosFiscaisService();
-                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, "NFCe");
+                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, modelo == 65 ? "NFCe" : "NFe");
                         }
 
                         //Cupom Inutilizada
@@ -1038,7 +1036,7 @@ namespace TelsaNo.NFe.Service
                         if (Conectivity.Isconected())
                         {
                             var dadosFiscaisService = new DadosFiscaisService();
-                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, "NFCe");
+                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, modelo == 65 ? "NFCe" : "NFe");
                         }
 
                         throw new ArgumentException("NFCe encontra-se Denegada!." +
@@ -1055,7 +1053,7 @@ namespace TelsaNo.NFe.Service
                         cupom.Pedido = "0";
                         cupom.NFCeWS2 = Convert.ToInt32(situacao.SitCodigo);
 
-                        var result = await InutilizarNFe(nNF, nNF, nSerie);
+                        var result = await InutilizarNFe(nNF, nNF, nSerie, modelo);
                         if (result)
                         {
                             cupom.NFCeWS2 = 102;
@@ -1068,7 +1066,7 @@ namespace TelsaNo.NFe.Service
                         if (Conectivity.Isconected())
                         {
                             var dadosFiscaisService = new DadosFiscaisService();
-                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, "NFCe");
+                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, modelo == 65 ? "NFCe" : "NFe");
                         }
 
                         throw new ArgumentException(string.Format("NFCe não Autorizada.\nCódigo: {0}\nDescrição: {1}.\nEntregador: {2}, NFCe: {3}, Série: {4}, Pedido Nº: {5}.",
@@ -1099,7 +1097,7 @@ namespace TelsaNo.NFe.Service
                         if (Conectivity.Isconected())
                         {
                             var dadosFiscaisService = new DadosFiscaisService();
-                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, "NFCe");
+                            await dadosFiscaisService.ExportarDadosFiscais(new List<CupomModel>() { cupom }, modelo == 65 ? "NFCe" : "NFe");
                         }
                     }
                     catch (Exception) { }

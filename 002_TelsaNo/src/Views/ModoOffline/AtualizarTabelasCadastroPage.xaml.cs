@@ -124,7 +124,7 @@ namespace TelsaNo.Views.ModoOffline
                 List<Models.ClientesModel> clientes = new List<Models.ClientesModel>();
 
                 int saltoconsulta = 0;
-                var url = $"https://mobileapi.example/Download/cliente/arquivo/json?empresa={Global.CodEmpresa}&data={datatexto}";
+                var url = $"{Global.UriMobileApi}Download/cliente/arquivo/json?empresa={Global.CodEmpresa}&data={datatexto}";
                 var nomeArquivo = $"Clientes-{Global.CodEmpresa}.json";
                 var pathArquivo = System.IO.Path.Combine(Global.PathArquivosApp, nomeArquivo);
 

@@ -1,0 +1,21 @@
+// Stand-in for Android.Content.PM: the configuration-change flags of [Activity] and permission results.
+using System;
+
+namespace Android.Content.PM
+{
+    [Flags]
+    public enum ConfigChanges
+    {
+        Orientation = 0x80,
+        ScreenLayout = 0x100,
+        UiMode = 0x200,
+        ScreenSize = 0x400,
+        SmallestScreenSize = 0x800
+    }
+
+    public enum Permission
+    {
+        Denied = -1,
+        Granted = 0
+    }
+}

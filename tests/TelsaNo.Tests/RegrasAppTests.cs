@@ -1,0 +1,116 @@
+using System;
+using System.Globalization;
+using TelsaNo.Utils;
+using TelsaNo.Utils.Behavior;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TelsaNo.Tests
+{
+    /// <summary>
+    /// Rules of the app's own helpers: document and e-mail checks, entry masks, and which Sefaz
+    /// rejections void the number.
+    /// </summary>
+    public class RegrasAppTests
+    {
+        [Theory]
+        [InlineData("52998224725", true)]
+        [InlineData("529.982.247-25", true)]
+        [InlineData("11222333000181", true)]
+        [InlineData("11.222.333/0001-81", true)]
+        [InlineData("52998224724", false)]
+        [InlineData("11222333000182", false)]
+        [InlineData("11111111111", false)]
+        [InlineData("5299822472", false)]
+        [InlineData("", false)]
+        [InlineData(null, false)]
+        public void ValidarCPFCNPJ_ConfereOsDigitosVerificadores(string documento, bool valido)
+        {
+            Assert.Equal(valido, Validadores.ValidarCPFCNPJ(documento));
+        }
+
+        [Theory]
+        [InlineData("cliente@email.example", true)]
+        [InlineData(" nfe.cliente@dominio.com.br ", true)]
+        [InlineData("cliente@email", false)]
+        [InlineData("cliente.email.example", false)]
+        [InlineData("cli ente@email.example", false)]
+        [InlineData("", false)]
+        [InlineData(null, false)]
+        public void ValidarEmail(string email, bool valido)
+        {
+            Assert.Equal(valido, Validadores.ValidarEmail(email));
+        }
+
+        /// <summary>
+        /// What the user types into the masked entry, what it shows, and that the page reading it
+        /// later gets the value back: EnderecoCliente strips the phone mask and wants 8 CEP digits,
+        /// CheckList parses the date, ProdutoCliente parses the money (device culture pt-BR).
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(PhoneBehavior), "38912341234", "(38) 91234-1234")]
+        [InlineData(typeof(PhoneBehavior), "3812341234", "(38) 1234-1234")]
+        [InlineData(typeof(DateBehavior), "04091985", "04/09/1985")]
+        [InlineData(typeof(CepBehavior), "394000001", "39400-000")]
+        [InlineData(typeof(MoneyBehavior), "123450", "1.234,50")]
+        public void Mascaras_FormatamOQueEDigitado(Type behavior, string digitado, string mostrado)
+        {
+            var cultura = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+            try
+            {
+                var entry = new Entry();
+                entry.Behaviors.Add((Behavior)Activator.CreateInstance(behavior));
+
+                entry.Text = digitado;
+
+                Assert.Equal(mostrado, entry.Text);
+                if (behavior == typeof(PhoneBehavior))
+                    Assert.Equal(digitado, entry.Text.Replace("(", "").Replace(")", "").Replace(" ", "").Replace("-", ""));
+                if (behavior == typeof(DateBehavior))
+                    Assert.Equal(new DateTime(1985, 9, 4), Convert.ToDateTime(entry.Text));
+                if (behavior == typeof(CepBehavior))
+                    Assert.Equal(8, entry.Text.Replace("-", "").Length);
+                if (behavior == typeof(MoneyBehavior))
+                    Assert.Equal(1234.5, Convert.ToDouble(entry.Text));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = cultura;
+            }
+        }
+
+        [Fact]
+        public void Mascaras_AcompanhamCadaTecla()
+        {
+            var entry = new Entry();
+            entry.Behaviors.Add(new CepBehavior());
+
+            foreach (var tecla in "39400000")
+                entry.Text += tecla;
+
+            Assert.Equal("39400-000", entry.Text);
+        }
+
+        [Theory]
+        [InlineData(100, false)]
+        [InlineData(101, false)]
+        [InlineData(102, false)]
+        [InlineData(110, false)]
+        [InlineData(150, false)]
+        [InlineData(204, false)]
+        [InlineData(301, false)]
+        [InlineData(302, false)]
+        [InlineData(303, false)]
+        [InlineData(539, false)]
+        [InlineData(0, false)]
+        [InlineData(215, true)]
+        [InlineData(225, true)]
+        [InlineData(233, true)]
+        [InlineData(778, true)]
+        public void VerificandoNotaRejeitada_SoRejeicaoComNumeroLivreEInutilizada(int sitCodigo, bool inutilizar)
+        {
+            Assert.Equal(inutilizar, new Utils.Utils().VerificandoNotaRejeitada(sitCodigo));
+        }
+    }
+}
