@@ -161,7 +161,7 @@ namespace TelsaNo.Phone
             SepararNome(resto, out var nome, out var valor);
             var raiz = Conteudo();
             var campo = raiz == null ? null : Visiveis(raiz).OfType<InputView>()
-                .FirstOrDefault(v => Igual(Nome(v), nome) || Igual((v as Entry)?.Placeholder ?? (v as Editor)?.Placeholder ?? (v as SearchBar)?.Placeholder, nome));
+                .FirstOrDefault(v => Igual(Rotulo(v), nome) || Igual((v as Entry)?.Placeholder ?? (v as Editor)?.Placeholder ?? (v as SearchBar)?.Placeholder, nome));
             if (campo == null)
                 return "campo '" + nome + "' não está na tela";
             if (!campo.IsEnabled || campo.IsReadOnly)
@@ -177,7 +177,7 @@ namespace TelsaNo.Phone
             SepararNome(resto, out var nome, out var valor);
             var raiz = Conteudo();
             var elemento = raiz == null ? null : Visiveis(raiz).FirstOrDefault(v => (v is Picker || v is DatePicker || v is TimePicker)
-                && (Igual(Nome(v), nome) || Igual((v as Picker)?.Title, nome)));
+                && (Igual(Rotulo(v), nome) || Igual((v as Picker)?.Title, nome)));
             switch (elemento)
             {
                 case Picker picker:
@@ -206,7 +206,7 @@ namespace TelsaNo.Phone
         string Alternar(string nome)
         {
             var raiz = Conteudo();
-            var elemento = raiz == null ? null : Visiveis(raiz).FirstOrDefault(v => (v is Switch || v is CheckBox) && Igual(Nome(v), nome));
+            var elemento = raiz == null ? null : Visiveis(raiz).FirstOrDefault(v => (v is Switch || v is CheckBox) && Igual(Rotulo(v), nome));
             if (elemento == null)
                 return "'" + nome + "' não está na tela";
             return Acionar(elemento);
@@ -311,7 +311,12 @@ namespace TelsaNo.Phone
             responder();
         }
 
-        Element Conteudo() => (PaginaAtual as ContentPage)?.Content;
+        Element Conteudo()
+        {
+            var raiz = (PaginaAtual as ContentPage)?.Content;
+            _anonimos = raiz == null ? new List<Element>() : Anonimos(raiz);
+            return raiz;
+        }
 
         ListView Lista(string nome)
         {
@@ -342,10 +347,10 @@ namespace TelsaNo.Phone
         }
 
         // Finds an element by x:Name first, then by what it shows (text or image file).
-        static Element Procurar(Element raiz, string alvo)
+        Element Procurar(Element raiz, string alvo)
         {
             var visiveis = Visiveis(raiz).ToList();
-            return visiveis.FirstOrDefault(e => Igual(Nome(e), alvo))
+            return visiveis.FirstOrDefault(e => Igual(Rotulo(e), alvo))
                 ?? visiveis.FirstOrDefault(e => Igual(TextoVisivel(e), alvo))
                 ?? visiveis.FirstOrDefault(e => IgualArquivo(ArquivoVisivel(e), alvo));
         }

@@ -1,6 +1,7 @@
 // The phone's settings (stand-in for the device and its installed app): data folder, package name and
 // version from the head's AndroidManifest.xml, network, GPS, refused permissions, paired printers, and the
 // app's server addresses pointed at the stand-in server.
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -35,6 +36,9 @@ namespace TelsaNo.Phone
                 }
             }
 
+            // A Brazilian phone: numbers, dates and money in pt-BR, as the app and the library expect.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("pt-BR");
+
             Aparelho.SemInternet = opcoes.SemInternet;
             Aparelho.Posicao = opcoes.Latitude.HasValue && opcoes.Longitude.HasValue
                 ? new Location(opcoes.Latitude.Value, opcoes.Longitude.Value)
@@ -48,10 +52,10 @@ namespace TelsaNo.Phone
             DispositivosSimulados.Pareados = opcoes.Impressoras.ToList();
             DispositivosSimulados.PastaCaptura = Path.Combine(pasta, "impressoras");
 
-            ApontarServidor((opcoes.Servidor ?? ServidorPadrao).TrimEnd('/'));
+            ApontarServidor((opcoes.Servidor ?? ServidorPadrao).TrimEnd('/'), opcoes.PortaSmtp);
         }
 
-        static void ApontarServidor(string servidor)
+        static void ApontarServidor(string servidor, int portaSmtp)
         {
             Models.Global.Uri = servidor + "/api/";
             Models.Global.UriMobileApi = servidor + "/mobileapi/";
@@ -59,7 +63,7 @@ namespace TelsaNo.Phone
             Models.Global.UriTabelaIBPT = servidor + "/ibpt/";
             Models.Global.ShiPayEndPoint = servidor + "/shipay/";
             Models.Global.SmtpHost = "127.0.0.1";
-            Models.Global.SmtpPorta = 2525;
+            Models.Global.SmtpPorta = portaSmtp;
             DalteLix.Fiscal.Integrador.IntegracaoS.UrlProducao = servidor + "/invoicy/arecepcao.aspx?wsdl";
             DalteLix.Fiscal.Integrador.IntegracaoS.UrlHomologacao = servidor + "/invoicy/arecepcao.aspx?wsdl";
         }

@@ -15,6 +15,9 @@ namespace TelsaNo.Phone
         /// <summary>Base address of the stand-in server; every address setting of the app points there.</summary>
         public string Servidor { get; set; }
 
+        /// <summary>The stand-in server's SMTP port (its log says which one it took).</summary>
+        public int PortaSmtp { get; set; } = 2525;
+
         public List<string> Impressoras { get; set; } = new List<string>();
 
         public double? Latitude { get; set; }
@@ -40,6 +43,7 @@ namespace TelsaNo.Phone
                 {
                     case "--data": opcoes.PastaDados = valor; i++; break;
                     case "--server": opcoes.Servidor = valor; i++; break;
+                    case "--smtp-port": opcoes.PortaSmtp = int.Parse(valor); i++; break;
                     case "--printers": opcoes.Impressoras = Lista(valor); i++; break;
                     case "--gps":
                         var partes = (valor ?? "").Split(',');

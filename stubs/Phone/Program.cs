@@ -6,9 +6,13 @@ using TelsaNo.Phone;
 var opcoes = Opcoes.Ler(args);
 var telefone = Telefone.Iniciar(opcoes);
 Console.Write(telefone.Executar("show"));
-string linha;
-while (!telefone.Encerrado && (linha = Console.ReadLine()) != null)
+while (!telefone.Encerrado)
 {
+    if (!Console.IsInputRedirected)
+        Console.Write("> ");
+    var linha = Console.ReadLine();
+    if (linha == null)
+        break;
     if (Console.IsInputRedirected)
         Console.WriteLine("> " + linha);
     Console.Write(telefone.Executar(linha));

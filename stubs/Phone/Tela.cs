@@ -48,7 +48,10 @@ namespace TelsaNo.Phone
             }
 
             if (folha is ContentPage conteudo && conteudo.Content != null)
+            {
+                _anonimos = Anonimos(conteudo.Content);
                 DesenharElemento(conteudo.Content, "", texto);
+            }
 
             if (_dialogos.Count > 0)
                 texto.AppendLine("** " + DescreverDialogo(_dialogos[_dialogos.Count - 1]));
@@ -88,7 +91,7 @@ namespace TelsaNo.Phone
         {
             if (elemento is VisualElement visual && !visual.IsVisible)
                 return;
-            var linha = Descrever(elemento);
+            var linha = Descrever(elemento, Rotulo(elemento));
             if (linha != null)
                 texto.Append(prefixo).AppendLine(linha);
 
@@ -121,9 +124,8 @@ namespace TelsaNo.Phone
             }
         }
 
-        static string Descrever(Element elemento)
+        static string Descrever(Element elemento, string nome)
         {
-            var nome = Nome(elemento);
             string Linha(string tipo, string valor, string dica = null, string marca = null)
             {
                 var m = new List<string>();
@@ -192,6 +194,20 @@ namespace TelsaNo.Phone
                 case null: return null;
                 default: return fonte.GetType().Name;
             }
+        }
+
+        // Controls a finger can use but that have no x:Name get a number on screen (#1, #2 ...) to be named by.
+        List<Element> _anonimos = new List<Element>();
+
+        static List<Element> Anonimos(Element raiz) =>
+            Visiveis(raiz).Where(e => Nome(e) == null && (e is InputView || e is Switch || e is CheckBox || e is Picker
+                || e is DatePicker || e is TimePicker || e is Button || e is ImageButton)).ToList();
+
+        string Rotulo(Element elemento)
+        {
+            var nome = Nome(elemento);
+            int indice = nome == null ? _anonimos.IndexOf(elemento) : -1;
+            return indice >= 0 ? "#" + (indice + 1) : nome;
         }
 
         internal static string Nome(Element elemento)

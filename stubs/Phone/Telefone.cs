@@ -3,9 +3,7 @@
 // as text (Tela.cs) and takes typed commands (Comandos.cs).
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Diagnostics;
-using Activity = Android.App.Activity;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -14,6 +12,7 @@ using Android.OS;
 using Android.Runtime;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Activity = Android.App.Activity;
 
 namespace TelsaNo.Phone
 {
@@ -40,8 +39,6 @@ namespace TelsaNo.Phone
 
         /// <summary>True once the app was closed (quit, or Back on the first page).</summary>
         public bool Encerrado { get; private set; }
-
-        public Activity Atividade => _atividade;
 
         /// <summary>Turns the phone on with these settings and launches the app, as Android would.</summary>
         public static Telefone Iniciar(Opcoes opcoes)
@@ -71,8 +68,7 @@ namespace TelsaNo.Phone
                 pronto.Wait();
             }
 
-            var aplicativo = opcoes.Aplicativo ?? Assembly.Load("TelsaNo.Droid");
-            var tipo = aplicativo.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            var tipo = opcoes.Aplicativo.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             NaUI(() =>
             {
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => NovoDialogo(a));

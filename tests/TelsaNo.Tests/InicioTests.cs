@@ -18,36 +18,14 @@ namespace TelsaNo.Tests
     /// The start: the phone launches MainActivity, the courier logs in and sees the pending deliveries from
     /// the server; the next start opens them straight away with the saved login (J1, J4, J2).
     /// </summary>
-    public class InicioTests : IAsyncLifetime
+    public class InicioTests : AmbienteTelefone
     {
-        string _endereco;
-        WebApplication _servidor;
-        string _pasta;
-
-        public async Task InitializeAsync()
-        {
-            var livre = new TcpListener(IPAddress.Loopback, 0);
-            livre.Start();
-            _endereco = "http://127.0.0.1:" + ((IPEndPoint)livre.LocalEndpoint).Port;
-            livre.Stop();
-            _servidor = await Servidor.IniciarAsync(_endereco);
-            _pasta = Path.Combine(Path.GetTempPath(), "TelsaNo-inicio-" + Guid.NewGuid().ToString("N"));
-        }
-
-        public async Task DisposeAsync()
-        {
-            await _servidor.DisposeAsync();
-            if (Directory.Exists(_pasta))
-                Directory.Delete(_pasta, true);
-        }
-
-        Telefone Ligar(bool semInternet = false) =>
-            Telefone.Iniciar(new Opcoes { PastaDados = _pasta, Servidor = _endereco, SemInternet = semInternet });
+        Telefone Ligar(bool semInternet) => Ligar(o => o.SemInternet = semInternet);
 
         [Fact]
         public async Task Login_MostraAsPendentesDoServidor_EOReinicioAbreAListaSemLogin()
         {
-            var json = await new HttpClient().GetStringAsync(_endereco + "/api/entregas/1001/1");
+            var json = await new HttpClient().GetStringAsync(Endereco + "/api/entregas/1001/1");
             var pendentes = JsonDocument.Parse(json).RootElement.EnumerateArray()
                 .Where(e => e.GetProperty("Status").GetInt32() != 2 && e.GetProperty("Status").GetInt32() != 3)
                 .OrderBy(e => e.GetProperty("Id").GetInt32())
@@ -59,9 +37,7 @@ namespace TelsaNo.Tests
             try
             {
                 Assert.StartsWith("== Login ==", telefone.Tela());
-                telefone.Executar("type vCodigo 1001001");
-                telefone.Executar("type vSenha 1234");
-                var tela = telefone.Executar("tap Acessar");
+                var tela = Entrar(telefone);
 
                 Assert.StartsWith("== Entrega: Olá JOAO ==", Tela(tela));
                 Assert.Contains("[toast] Você possui " + pendentes.Count + " entrega(s).", tela);
@@ -94,9 +70,7 @@ namespace TelsaNo.Tests
             var telefone = Ligar(semInternet);
             try
             {
-                telefone.Executar("type vCodigo " + codigo);
-                telefone.Executar("type vSenha " + senha);
-                var tela = telefone.Executar("tap Acessar");
+                var tela = Entrar(telefone, codigo, senha);
 
                 Assert.Contains("** alerta: Ooops! — " + aviso, tela);
                 tela = telefone.Executar("answer");
@@ -117,9 +91,6 @@ namespace TelsaNo.Tests
                 reiniciado.Encerrar();
             }
         }
-
-        // The screen part of what Executar returns (after the lines shown outside the page).
-        static string Tela(string saida) => saida.Substring(saida.IndexOf("== ", StringComparison.Ordinal));
 
         // The customer of each row of the pending list, in screen order.
         static List<string> Clientes(string tela) =>
