@@ -13,7 +13,7 @@ namespace TelsaNo.Phone
     public sealed partial class Telefone
     {
         public const string Ajuda =
-            "comandos: tap <nome|texto> | tap <linha>:<nome|texto> | tap <lista>:<linha>:<nome|texto> | type <nome> <texto> | " +
+            "comandos: tap <nome|texto> | tap <linha>:<nome|texto> | tap <lista>:<linha>:<nome|texto> | type [<linha>:]<nome> <texto> | " +
             "pick <nome> <item> | toggle <nome> | select [<lista>] <linha> | pull [<lista>] | back | answer [<botão|texto>] | " +
             "dismiss | wait <segundos> | show | quit";
 
@@ -159,7 +159,17 @@ namespace TelsaNo.Phone
         string Digitar(string resto)
         {
             SepararNome(resto, out var nome, out var valor);
-            var raiz = Conteudo();
+            Element raiz = Conteudo();
+            // <linha>:<nome> or <lista>:<linha>:<nome>: a field inside a list row.
+            var partes = nome.Split(':');
+            if (partes.Length >= 2 && int.TryParse(partes[partes.Length - 2], out int linha))
+            {
+                var lista = Lista(partes.Length > 2 ? partes[0] : null);
+                raiz = lista == null ? null : (Celula(lista, linha) as ViewCell)?.View;
+                if (raiz == null)
+                    return "linha " + linha + " não existe";
+                nome = partes[partes.Length - 1];
+            }
             var campo = raiz == null ? null : Visiveis(raiz).OfType<InputView>()
                 .FirstOrDefault(v => Igual(Rotulo(v), nome) || Igual((v as Entry)?.Placeholder ?? (v as Editor)?.Placeholder ?? (v as SearchBar)?.Placeholder, nome));
             if (campo == null)
@@ -169,6 +179,8 @@ namespace TelsaNo.Phone
             if (campo.MaxLength >= 0 && valor.Length > campo.MaxLength)
                 valor = valor.Substring(0, campo.MaxLength);
             campo.Text = valor;
+            // The keyboard's action key ends the typing: an Entry's Completed.
+            (campo as Entry)?.SendCompleted();
             return null;
         }
 

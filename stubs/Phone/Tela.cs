@@ -45,6 +45,9 @@ namespace TelsaNo.Phone
                     texto.AppendLine("barra: " + string.Join(" | ", primarios));
                 if (secundarios.Count > 0)
                     texto.AppendLine("menu: " + string.Join(" | ", secundarios));
+                // A page's own title bar content (NavigationPage.TitleView).
+                if (NavigationPage.GetTitleView(titulada) is View barraTitulo)
+                    DesenharElemento(barraTitulo, "título: ", texto);
             }
 
             if (folha is ContentPage conteudo && conteudo.Content != null)
@@ -97,9 +100,13 @@ namespace TelsaNo.Phone
 
             if (elemento is ListView lista)
             {
+                if (lista.HeaderElement != null)
+                    DesenharElemento(lista.HeaderElement, prefixo + "  ", texto);
                 var celulas = ((ITemplatedItemsView<Cell>)lista).TemplatedItems;
                 for (int i = 0; i < celulas.Count; i++)
                     DesenharCelula(celulas[i], prefixo + "  [" + i + "] ", texto);
+                if (lista.FooterElement != null)
+                    DesenharElemento(lista.FooterElement, prefixo + "  ", texto);
                 return;
             }
             if (elemento is Picker || elemento is SearchBar)

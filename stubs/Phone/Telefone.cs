@@ -120,6 +120,7 @@ namespace TelsaNo.Phone
             // The device is off: what it put in place for the app goes with it.
             Device.PlatformServices = null;
             Application.ClearCurrent();
+            Matcha.BackgroundService.BackgroundAggregatorService.StopBackgroundService();
             Xamarin.Essentials.Aparelho.Mostrar = _mostrarAnterior;
         }
 

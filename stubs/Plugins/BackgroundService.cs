@@ -49,5 +49,13 @@ namespace Matcha.BackgroundService
                 _timers.Add(timer);
             }
         }
+
+        // The app's process ends (the phone is turned off): its tasks stop and are forgotten.
+        public static void StopBackgroundService()
+        {
+            _timers.ForEach(t => t.Dispose());
+            _timers.Clear();
+            _tarefas.Clear();
+        }
     }
 }

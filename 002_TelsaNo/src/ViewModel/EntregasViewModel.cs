@@ -217,9 +217,7 @@ namespace TelsaNo.ViewModel
                     Item item = new Item();
                     var p = prod.TrimStart().TrimEnd().Split(' ');
                     item.Codigo = "";
-                    // Only the first word after the quantity is kept as the product name, so
-                    // multi-word names are cut short.
-                    item.Produto = p[1];
+                    item.Produto = string.Join(" ", p.Skip(1));
                     item.Qtde = Convert.ToDecimal(p[0].ToString());
                     item.Preco = Convert.ToDecimal(valores[indice]);
                     item.Total = Convert.ToDecimal(item.Qtde * item.Preco);

@@ -34,10 +34,9 @@ namespace TelsaNo.ViewModel
                         for (int i = 0; i < _produtosConcatenado.Count(); i++)
                         {
                             var _produtosInfo = _produtosConcatenado[i].TrimStart().Split(' ').ToList();
-                            // An entry with no space after the quantity is skipped. Only the first
-                            // word after the quantity is kept as the product name.
+                            // An entry with no space after the quantity is skipped.
                             if (_produtosInfo != null && _produtosInfo.Count > 1)
-                                ResumoQtde.Add(new ResumoEntregasModel { Qtde = Convert.ToDouble(_produtosInfo[0].ToString()), Produto = _produtosInfo[1].ToString() });
+                                ResumoQtde.Add(new ResumoEntregasModel { Qtde = Convert.ToDouble(_produtosInfo[0].ToString()), Produto = string.Join(" ", _produtosInfo.Skip(1)) });
                         }
                     }
                     else

@@ -50,7 +50,7 @@ namespace TelsaNo.Views {
                 UsuarioLogado loginsalvo = JsonConvert.DeserializeObject<UsuarioLogado> (Application.Current.Properties["xUsuariov2"] as string);
 
                 vUsuario.Text = "Olá " + loginsalvo.NomeUsuario.ToUpper ();
-                vCodigo.Text = loginsalvo.CodEmpresa.ToString () + loginsalvo.CodUsuario.ToString ();
+                vCodigo.Text = loginsalvo.CodEmpresa.ToString ("D4") + loginsalvo.CodUsuario.ToString ("D3");
                 vSenha.Text = loginsalvo.Senha;
 
                 SalvarDados.IsToggled = true;

@@ -34,9 +34,7 @@ namespace TelsaNo.Views
             // NomeUsuario and NomeEmpresa must be non-null here.
             lblNome.Text = Models.Global.NomeUsuario.ToUpper();
             lblEmpresa.Text = Models.Global.NomeEmpresa.ToUpper();
-            // The codes are joined with no separator, so company 12 and user 345 show as "12345",
-            // the same text as company 123 and user 45.
-            lblCodigoAcesso.Text = Models.Global.CodEmpresa.ToString() + Models.Global.CodUsuario.ToString();
+            lblCodigoAcesso.Text = Models.Global.CodEmpresa.ToString("D4") + Models.Global.CodUsuario.ToString("D3");
             lblCodigoFilial.Text = Models.Global.CodFilial.ToString();
         }
 

@@ -140,6 +140,9 @@ namespace TelsaNo.Views
                 IsBusy = true;
 
                 // Preparar o pedido
+                // A wallet tried and cancelled before leaves its name in FormaPagto, which would pick that wallet.
+                if (System.Enum.TryParse(_entrega.FormaPagto, out TelsaNo.Enum.WalletEnum.WalletsEnum _))
+                    _entrega.FormaPagto = "pix";
                 ShipayService service = new ShipayService();
                 NewOrderModel order = service.PrepararNovoPedido(_entrega);
 

@@ -82,13 +82,36 @@ namespace Xamarin.Forms.Platform.Android
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => _http.GetStreamAsync(uri);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AndroidIsolatedStorageFile(System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication());
 
         public void OpenUriAction(Uri uri) { }
 
         public void QuitApplication() { }
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
+    }
+
+    // The app's isolated storage (UriImageSource keeps its image cache there), as on Android.
+    internal sealed class AndroidIsolatedStorageFile : IIsolatedStorageFile
+    {
+        readonly System.IO.IsolatedStorage.IsolatedStorageFile _arquivo;
+
+        public AndroidIsolatedStorageFile(System.IO.IsolatedStorage.IsolatedStorageFile arquivo)
+        {
+            _arquivo = arquivo;
+        }
+
+        public Task CreateDirectoryAsync(string path) => Task.Run(() => _arquivo.CreateDirectory(path));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(_arquivo.DirectoryExists(path));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(_arquivo.FileExists(path));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(_arquivo.GetLastWriteTime(path));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(_arquivo.OpenFile(path, mode, access));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(_arquivo.OpenFile(path, mode, access, share));
     }
 
     internal sealed class AndroidDeviceInfo : DeviceInfo

@@ -21,9 +21,7 @@ namespace TelsaNo.NFCe.DAL
             try
             {
                 _dbPath = dbPath;
-                // CriarPastas is not awaited, so the folder may not exist yet when the connection
-                // opens below.
-                CriarPastas();
+                CriarPastas().Wait();
                 // The second argument asks SQLite-net to store DateTime values as ticks, which
                 // keeps the date range comparisons in GetCompraLocal numeric.
                 _database = new SQLite.SQLiteAsyncConnection(dbPath, true);
@@ -69,7 +67,7 @@ namespace TelsaNo.NFCe.DAL
                     System.IO.Directory.CreateDirectory(caminho);
                 }
 
-            });
+            }).ConfigureAwait(false);
         }
 
         public Task<List<ConfigDMFModel>> GetConfig()
@@ -244,7 +242,7 @@ namespace TelsaNo.NFCe.DAL
             _database.ExecuteAsync("Delete from 'NumeracaoFiscalModel';").Wait();
             foreach (var item in num)
             {
-                _database.InsertAsync(item);
+                _database.InsertAsync(item).Wait();
             }
             return Task.FromResult(1);
         }
