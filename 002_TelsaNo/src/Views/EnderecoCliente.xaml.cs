@@ -19,8 +19,6 @@ namespace TelsaNo.Views
         {
             InitializeComponent();
 
-            etrCep.TextChanged += EtrCep_TextChanged;
-
             // The first item, "MG", is preselected as the default state.
             pckUf.ItemsSource = new string[] { "MG", "SP", "RJ", "BA", "AC", "AL", "AP", "AM", "CE", "DF", "ES", "GO", "MA", "MT", "MS", "PA", "PB", "PR", "PE", "PI", "RN", "RS", "RO", "RR", "SC", "SE", "TO"};
             pckUf.SelectedIndex = 0;
@@ -151,8 +149,7 @@ namespace TelsaNo.Views
                 {
                     endEntrega.Cidade = endEntrega.Cidade.Substring(0, 60);
                 }
-                // A picker with no selection makes SelectedItem null and ToString throws. This
-                // happens after LimparCampos sets a value that is not in the list.
+                // A picker with no selection makes SelectedItem null and ToString throws.
                 endEntrega.Uf = this.pckUf.SelectedItem.ToString();
                 endEntrega.Cep = etrCep.Text.Replace("-", "");
                 // Normalizes the postal code to "#####-###" whatever the user typed, e.g.
@@ -194,7 +191,7 @@ namespace TelsaNo.Views
             etrComplemento.Text = "";
             etrBairro.Text = "";
             etrCidade.Text = "";
-            this.pckUf.SelectedItem = "";
+            this.pckUf.SelectedIndex = 0;
         }
 
         private async void EtrCep_TextChanged(object sender, TextChangedEventArgs e)

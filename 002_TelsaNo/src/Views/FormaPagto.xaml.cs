@@ -164,7 +164,7 @@ namespace TelsaNo.Views
                     throw new ArgumentException("O Valor informado não pode ser diferente do valor da venda!\n\nValor da Venda:   " + lblValor.Text + "\nValor Informado: " + lblTotal.Text + "\n\nVerifique os valores e tente novamente!");
                 }
 
-                if (new Utils.Utils().IsConected() == false)
+                if (Global.AtivarModoOffLine == false && new Utils.Utils().IsConected() == false)
                 {
                     throw new ArgumentException("Verifique sua conexão com a internet!");
                 }
@@ -201,7 +201,7 @@ namespace TelsaNo.Views
 
                 _listaEntregas.FormaPagto = forma;
 
-                if (Global.AtivarModoOffLine == false)
+                if (Global.AtivarModoOffLine == false && _listaEntregas.Id != 0)
                 {
                     StringContent conteudo = new StringContent(JsonConvert.SerializeObject(_listaEntregas), Encoding.UTF8, "application/json");
 

@@ -217,17 +217,14 @@ namespace TelsaNo.Views
                 var res = await meioPagamentoVM.GetMeioPagamento(Global.CodEmpresa, Global.AtivarModoOffLine);
                 if (res != null)
                 {
-                    if (Global.AtivarModoOffLine)
+                    // The "MULTIPLAS FORMAS" option is added only if the lookup did not already
+                    // return it.
+                    if (!res.Where(x => x.Descricao.Equals("MULTIPLAS FORMAS")).Any())
                     {
-                        // Only offline mode adds the "MULTIPLAS FORMAS" option, and only if the
-                        // lookup did not already return it.
-                        if (!res.Where(x => x.Descricao.Equals("MULTIPLAS FORMAS")).Any())
+                        res.Add(new MeioPagamento()
                         {
-                            res.Add(new MeioPagamento()
-                            {
-                                Descricao = "MULTIPLAS FORMAS"
-                            });
-                        }
+                            Descricao = "MULTIPLAS FORMAS"
+                        });
                     }
                     // The picker holds plain description strings, so other code compares
                     // SelectedItem with text such as "NOTA".
@@ -271,6 +268,7 @@ namespace TelsaNo.Views
 
                     //Enviar os Dados para Nuvem
                     var resCli = await new CompraVM().InsertUsuario(_cliente);
+                    _compra.Endereco.UsuarioVendaId = resCli;
                     var resEnd = await new CompraVM().InsertEndereco(_compra.Endereco);
 
 
@@ -363,7 +361,7 @@ namespace TelsaNo.Views
                     else
                         configLocal = new ConfigLocalModel();
 
-                    configLocal.NumeroPedidoLocal = _numeroPedidoLocal;
+                    configLocal.NumeroPedidoLocal = Math.Max(configLocal.NumeroPedidoLocal, _numeroPedidoLocal);
 
                     // Nothing about the order is stored unless saving the counter reports at least
                     // one affected row.

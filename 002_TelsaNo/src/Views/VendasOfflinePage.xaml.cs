@@ -107,6 +107,7 @@ namespace TelsaNo.Views
                 // The flag is cleared and login data saved before the root page is replaced.
                 // Replacing MainPage drops the whole navigation stack, this page included.
                 Models.Global.AtivarModoOffLine = false;
+                Models.Global.Logado = false;
                 new UsuarioVM().SalvarDadosLogin();
                 Application.Current.MainPage = new NavigationPage(new Login());
             }
