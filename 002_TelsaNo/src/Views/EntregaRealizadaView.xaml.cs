@@ -57,9 +57,10 @@ namespace TelsaNo.Views
 
                 var entrega = ((Xamarin.Forms.TappedEventArgs)e).Parameter as Entregas;
 
-                // A null task from the lookup yields a null coupon, which skips every reprint,
-                // cancel and e-mail option and falls through to the fiscal menu checks.
-                _cupomEmitido = App.Database.GetCupomPedido(entrega.Nota.ToString())?.Result;
+                // The authorised coupon, else a cancelled one for the guard below; with neither,
+                // every reprint, cancel and e-mail option is skipped for the fiscal menu checks.
+                _cupomEmitido = App.Database.GetCupomPedido(entrega.Nota.ToString())?.Result
+                    ?? App.Database.GetCupom(false).Result.Concat(App.Database.GetCupom(true).Result).FirstOrDefault(x => x.Pedido == entrega.Nota.ToString() && x.Cancelado);
 
                 bool _boleto = false;
                 // The slip option is offered only when the feature is enabled and the payment text
@@ -222,7 +223,7 @@ namespace TelsaNo.Views
                         }
                     }
 
-                    await Navigation.PushAsync(new MenuFiscalView(entrega));
+                    await Navigation.PushAsync(new MenuFiscalView(entrega, false));
                 }
                 else
                 {

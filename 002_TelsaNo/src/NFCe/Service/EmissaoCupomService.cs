@@ -82,9 +82,9 @@ namespace TelsaNo.NFCe.Service
 
                 var produto = new ProdutoModel();
 
-                // The second space-separated token is the product name used for lookup; only the
+                // Everything after the quantity is the product name used for lookup; only the
                 // first match in the local table is taken.
-                produto = App.Database.GetProdutosPorNome(Global.CodFilial.ToString(), p2[1].ToString()).Result.FirstOrDefault();
+                produto = App.Database.GetProdutosPorNome(Global.CodFilial.ToString(), string.Join(" ", p2.Skip(1))).Result.FirstOrDefault();
 
                 if (produto == null)
                 {

@@ -350,7 +350,7 @@ namespace TelsaNo.NFe.Service
 
                 // An order already issued in another fiscal document is refused before any number
                 // is reserved.
-                var peddoJaFoiEmitido = await new DadosFiscaisVM().VerificaSePedidoJaFoiEmitidoFiscalmente(Models.Global.CodEmpresa, pedido.Nota);
+                var peddoJaFoiEmitido = await new DadosFiscaisVM().VerificaSePedidoJaFoiEmitidoFiscalmente(Models.Global.CodFilial, pedido.Nota);
                 if (peddoJaFoiEmitido)
                     throw new ArgumentException($"O Pedido {pedido.Nota} já foi emitido fiscalmente em outro documento fiscal. Impossível emitir novamente!");
 
@@ -482,7 +482,7 @@ namespace TelsaNo.NFe.Service
 
                     // Documents longer than 11 characters are treated as CNPJ, and shorter ones as
                     // CPF. With no document at all, no recipient is sent.
-                    if (cupom.CPFCNPJ.Length > 11)
+                    if (cupom.CPFCNPJ?.Length > 11)
                         cnpj = cupom.CPFCNPJ;
                     else
                         cpf = cupom.CPFCNPJ;
@@ -1082,6 +1082,7 @@ namespace TelsaNo.NFe.Service
                     cupom.TipoEmissao = docDFe.nfe.infNFe.ide.tpEmis;
                     cupom.UrlPDF = imp?.DocPDFDownload;
                     cupom.UrlXML = imp?.DocXMLDownload;
+                    cupom.QrCodeUrl = docDFe.nfe.infNFeSupl?.qrCode?.Replace("<![CDATA[", "").Replace("]]>", "");
 
                     ExibirDialog.Show("Gravando Informações. Aguarde...\n\nEtapa 2 de 3");
 
