@@ -1,6 +1,7 @@
 // The phone's settings (stand-in for the device and its installed app): data folder, package name and
 // version from the head's AndroidManifest.xml, network, GPS, refused permissions, paired printers, and the
 // app's server addresses pointed at the stand-in server.
+using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -19,6 +20,12 @@ namespace TelsaNo.Phone
         void Configurar(Opcoes opcoes)
         {
             var aplicativo = opcoes.Aplicativo ?? (opcoes.Aplicativo = Assembly.Load("TelsaNo.Droid"));
+
+            // Each start is a new app process: the app-wide state (Global) starts as the app declares it.
+            var global = typeof(Models.Global);
+            foreach (var campo in global.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                campo.SetValue(null, campo.FieldType.IsValueType ? Activator.CreateInstance(campo.FieldType) : null);
+            global.TypeInitializer?.Invoke(null, null);
 
             var pasta = Path.GetFullPath(opcoes.PastaDados ?? Path.Combine(Path.GetTempPath(), "TelsaNo-telefone"));
             Directory.CreateDirectory(pasta);

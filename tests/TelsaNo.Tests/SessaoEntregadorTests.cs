@@ -98,9 +98,6 @@ namespace TelsaNo.Tests
                 telefone.Encerrar();
             }
 
-            // A real restart is a new process: the plate can come back only from the saved login.
-            TelsaNo.Models.Global.Placa = null;
-            TelsaNo.Models.Global.PlacaConfirmada = false;
             var reiniciado = Ligar();
             try
             {

@@ -18,13 +18,6 @@ namespace TelsaNo.Tests
     /// </summary>
     public class VendasTests : AmbienteTelefone
     {
-        public override async Task DisposeAsync()
-        {
-            // A new app process starts with offline sales mode off; the test process keeps the app's statics.
-            TelsaNo.Models.Global.AtivarModoOffLine = false;
-            await base.DisposeAsync();
-        }
-
         List<T> Tabela<T>() where T : new()
         {
             using (var banco = new SQLite.SQLiteConnection(Path.Combine(Pasta, "DataBase", "RennonorNFCe.db3")))
