@@ -208,6 +208,8 @@ namespace TelsaNo.Tests
             Assert.Contains("CONSUMIDOR - CPF 52998224725 NF-E EMITIDA EM AMBIENTE DE HOMOLOGACAO - SEM VALOR FISCAL - RUA DA BAHIA, 1200", texto);
             Assert.Contains("NFC-e n. 1 Serie 21 ", texto);
             Assert.Contains("Protocolo de autorizacao:\u001BE\0 " + protocolo, texto);
+            string dhAut = docDFe.RetornoM.MensagemItem.Documentos[0].Documento.RetEvento.DocDhAut;
+            Assert.Contains("Data de autorizacao \u001BE\0" + DateTime.Parse(dhAut.Replace("T", " ")).ToString("dd/MM/yyyy HH:mm:ss"), texto);
             Assert.Contains("Dados Adicionais:", texto);
             Assert.Contains("PEDIDO: 50001", texto);
             Assert.Contains("www.novasoftware.example", texto);

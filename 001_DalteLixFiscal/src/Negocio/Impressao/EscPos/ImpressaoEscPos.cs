@@ -1564,7 +1564,7 @@ namespace DalteLix.Fiscal.Negocio.Impressao.EscPos
                     Documento documento = GerenciaIntegracaoDFe.RetornoM.MensagemItem.Documentos[0].Documento;
                     if (documento != null)
                     {
-                        if (documento.RetConsulta != null)
+                        if (!string.IsNullOrEmpty(documento.RetConsulta?.dhRecbto))
                         {
                             if (documento.RetConsulta.dhRecbto != null)
                                 if (documento.RetConsulta.dhRecbto.Replace("T", " ").EhData())
