@@ -248,7 +248,7 @@ namespace TelsaNo.Tests
                         xNome = "GAS EXEMPLO LTDA", IE = "0620001230045", CRT = 1,
                         enderEmit = new enderEmit { xLgr = "RUA A", nro = "100", xBairro = "CENTRO", cMun = 3106200, xMun = "BELO HORIZONTE", UF = "MG", CEP = "30110000" }
                     },
-                    ide = new ide { cUF = 31, natOp = "Venda", mod = 65, serie = 8, nNF = 3, dhEmi = DateTimeOffset.Now, cMunFG = 3106200, idDest = 1, indFinal = 1, indPres = 1, tpEmis = 1, finNFe = 1, tpImp = 4, indIntermed = 0 },
+                    ide = new ide { cUF = 31, natOp = "Venda", mod = 65, serie = 8, nNF = 3, dhEmi = DateTimeOffset.Now, cMunFG = 3106200, idDest = 1, indFinal = 1, indPres = 1, tpEmis = 1, finNFe = 2, tpImp = 4, indIntermed = 0 },
                     det = new List<det>
                     {
                         new det
@@ -270,7 +270,7 @@ namespace TelsaNo.Tests
 
             Assert.Equal("1", docDFe.RetornoM.Codigo);
             Assert.Equal("100", Evento(docDFe).Situacao.SitCodigo);
-            Assert.StartsWith("31" + DateTime.Now.ToString("yyMM") + Cnpj + "65008000000003", Evento(docDFe).DocChaAcesso);
+            Assert.StartsWith("31" + DateTime.Now.ToString("yyMM") + Cnpj + "650080000000031", Evento(docDFe).DocChaAcesso);
         }
     }
 }

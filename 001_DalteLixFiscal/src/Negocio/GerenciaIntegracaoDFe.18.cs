@@ -44,10 +44,8 @@ namespace DalteLix.Fiscal.Negocio
                 // contingency time stays null instead of becoming a default date.
                 DateTime? dhsaient = null; if (tag_ide.dhSaiEnt.HasValue) dhsaient = tag_ide.dhSaiEnt.Value.UtcDateTime;
                 DateTime? dhCont = null; if (tag_ide.dhCont.HasValue) dhCont = tag_ide.dhCont.Value.UtcDateTime;
-                // finNFe is passed twice, in the fifth and seventh positions after the
-                // municipality argument. Keep that order if the step's signature changes.
                 this.OBJ02_IniciarDadosNFe(tag_ide.cUF, tag_ide.natOp, tag_ide.serie, tag_ide.nNF, tag_ide.dhEmi.UtcDateTime, dhsaient, tag_ide.cMunFG,
-                     tag_ide.idDest, tag_ide.indFinal, tag_ide.indPres, tag_ide.finNFe, tag_ide.indIntermed, tag_ide.finNFe, tag_ide.tpImp, dhCont, tag_ide.xJust);
+                     tag_ide.idDest, tag_ide.indFinal, tag_ide.indPres, tag_ide.tpEmis, tag_ide.indIntermed, tag_ide.finNFe, tag_ide.tpImp, dhCont, tag_ide.xJust);
                 this.FNC09_ValidarRetorno(this.RetornoM);
                 #endregion IDE
                 #region NOVO 1 DEST
