@@ -8,7 +8,7 @@ namespace TelsaNo.Tests
 {
     /// <summary>
     /// Finishing a delivery (J7): like icon, gas brand, checklist dates, [fiscal menu], rating; the server's delivery
-    /// is finished with what the courier entered and the customer gets the SMS.
+    /// is finished with what the courier entered and each of the customer's numbers gets the SMS.
     /// </summary>
     public class FinalizarEntregaTests : AmbienteTelefone
     {
@@ -36,6 +36,7 @@ namespace TelsaNo.Tests
         public void Finalizar_MarcaChecklistAvaliacao_ConcluiNoServidorEnviaSmsEPassaParaRealizado()
         {
             ModulosFiscais(false);
+            NoServidor(9001).Telefone = "31988887777 3134445555";
             var telefone = LigarNoGps();
             try
             {
@@ -64,10 +65,9 @@ namespace TelsaNo.Tests
                 Assert.Equal("-19,92", entrega.LatitudeEntrega);
                 Assert.Equal("-43,94", entrega.LongitudeEntrega);
 
-                var sms = Assert.Single(Seed.Atual.Sms);
-                Assert.Equal(1001, sms.Empresa);
-                Assert.Equal("31988887777", sms.Telefone);
-                Assert.Equal("A Gás Telsano agradece sua preferência e confiança. Obrigado. Pedido: 50001", sms.Mensagem);
+                // One SMS per number of the customer's phone field.
+                Assert.Equal(new[] { "31988887777", "3134445555" }, Seed.Atual.Sms.Select(sms => sms.Telefone));
+                Assert.All(Seed.Atual.Sms, sms => Assert.Equal("1001 A Gás Telsano agradece sua preferência e confiança. Obrigado. Pedido: 50001", sms.Empresa + " " + sms.Mensagem));
 
                 tela = telefone.Executar("answer");
                 Assert.StartsWith("== Entrega: Olá JOAO ==", Tela(tela));

@@ -117,7 +117,7 @@ namespace TelsaNo.Tests
         }
 
         [Fact]
-        public void PagamentoPix_FicaPendenteECancela_PagoConfirmaAtualizaAEntregaEImprimeORecibo()
+        public void PagamentoPix_FicaPendenteECancela_PagoConfirmaUmaVezMantemAEntregaEImprimeUmRecibo()
         {
             var telefone = Ligar(o => o.Impressoras.Add("Impressora1"));
             try
@@ -133,14 +133,15 @@ namespace TelsaNo.Tests
                 telefone.Executar("answer");
                 telefone.Executar("back");
 
-                telefone.Executar("tap 3:iconmoney.png");
+                // Delivery 9006 (R$ 140,00) is split DINHEIRO 100,00 + PIX 40,00: the wallet takes the PIX part.
+                telefone.Executar("tap 4:iconmoney.png");
                 telefone.Executar("tap Digital");
                 var tela = telefone.Executar("tap PIX");
                 Assert.StartsWith("== WalletQRCodePage: QRCode de Pagamento ==", Tela(tela));
-                Assert.Contains("label lblValor: R$ 145,00", tela);
-                var pedido = PedidoPendente("50004");
+                Assert.Contains("label lblValor: R$ 40,00", tela);
+                var pedido = PedidoPendente("50006");
                 Assert.Equal("pix", pedido.wallet);
-                Assert.Equal(145m, pedido.total_order);
+                Assert.Equal(40m, pedido.total_order);
                 Assert.Equal(QrCodeDoPedido(pedido), QrCodeNaTela());
 
                 // Polled every 3 s, the unpaid order keeps the page waiting.
@@ -152,27 +153,29 @@ namespace TelsaNo.Tests
                 Assert.Equal("cancelled", Assert.Single(TransacoesPix(pedido.order_id)).GetProperty("Status").GetString());
 
                 telefone.Executar("tap PIX");
-                pedido = PedidoPendente("50004");
+                pedido = PedidoPendente("50006");
                 Assert.True(Shipay.MarcarPago(pedido.order_id));
-                tela = telefone.Executar("wait 4");
+                // Long enough for the ticks after the approval: the paid order is confirmed once.
+                tela = telefone.Executar("wait 7");
                 Assert.Contains("label lblMensagem: \nPagamento Confirmado com Sucesso!", tela);
 
-                var entrega = NoServidor(9004);
-                Assert.Equal("PIX", entrega.FormaPagto);
-                Assert.Equal(new Dictionary<string, decimal> { ["PIX"] = 145m }, Divisao(entrega.MeioPagamento));
+                var entrega = NoServidor(9006);
+                Assert.Equal(140, entrega.Valor);
+                Assert.Equal("MULTIPLAS FORMAS", entrega.FormaPagto);
+                Assert.Equal(new Dictionary<string, decimal> { ["DINHEIRO"] = 100m, ["PIX"] = 40m }, Divisao(entrega.MeioPagamento));
                 var transacao = Assert.Single(TransacoesPix(pedido.order_id));
                 Assert.Equal("approved", transacao.GetProperty("Status").GetString());
-                Assert.Equal(145, transacao.GetProperty("Valor").GetDouble());
 
                 var impresso = Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(Pasta, "impressoras", "Impressora1.bin")));
                 var recibo = impresso.Substring(impresso.IndexOf("RECIBO", StringComparison.Ordinal));
+                Assert.Equal(-1, recibo.IndexOf("RECIBO", 1, StringComparison.Ordinal));
                 Assert.Contains("PIX", recibo);
-                Assert.Contains("Cliente: ANA LUCIA FERREIRA", recibo);
-                Assert.Contains("No.Pedido: 50004", recibo);
-                Assert.Contains("Valor: 145,00", recibo);
+                Assert.Contains("Cliente: SABOR DE MINAS", recibo);
+                Assert.Contains("No.Pedido: 50006", recibo);
+                Assert.Contains("Valor: 40,00", recibo);
 
                 Assert.StartsWith("== Entrega: Olá JOAO ==", Tela(telefone.Executar("tap OK")));
-                Assert.Contains("[3] label: PIX", telefone.Executar("pull"));
+                Assert.Contains("[4] label: MULTIPLAS FORMAS", telefone.Executar("pull"));
             }
             finally
             {

@@ -86,7 +86,7 @@ namespace TelsaNo.Tests
         }
 
         [Fact]
-        public void VendaExterna_ClienteDaPesquisaComSeusPrecos_PagamentoDividido_ServidorGuardaPedidoLigado()
+        public void VendaExterna_ClienteDaPesquisaComSeusPrecos_UmaFormaDePagamento_ServidorGuardaPedidoLigado()
         {
             var telefone = Ligar();
             try
@@ -111,11 +111,9 @@ namespace TelsaNo.Tests
                 tela = Adicionar(telefone, "AGUA MINERAL 20L", 1);
                 Assert.Contains("entry etrTotalPedido: 231,00", tela);
 
-                Assert.StartsWith("== FormaPagto", Tela(telefone.Executar("tap icoeditar.png")));
-                telefone.Executar("type 0:0,00 100,00");
-                telefone.Executar("type 1:0,00 131,00");
-                tela = telefone.Executar("tap btnConfirmar");
-                Assert.Contains("picker pckFormaPagto: MULTIPLAS FORMAS", tela);
+                // Online, a sale pays with one method: the split is offered only in offline mode.
+                Assert.Contains("picker pckFormaPagto:   {BOLETO | CRÉDITO | DÉBITO | DINHEIRO | NOTA | PIX}", tela);
+                telefone.Executar("pick pckFormaPagto CRÉDITO");
                 Assert.Contains("Pedido Cadastrado com sucesso!", Concluir(telefone));
                 Assert.StartsWith("== Entrega: Olá JOAO", Tela(telefone.Executar("answer")));
             }
@@ -134,8 +132,7 @@ namespace TelsaNo.Tests
             Assert.Equal((int)usuario["Id"], (int)compra["UsuarioVendaId"]);
             Assert.Equal((int)endereco["Id"], (int)compra["EnderecoVendaId"]);
             Assert.True((bool)compra["VendaExterna"]);
-            Assert.Equal("MULTIPLAS FORMAS", (string)compra["FormaPagto"]);
-            Assert.Contains("\"CRÉDITO\",\"Valor\":131.0", (string)compra["MultiplasFormas"]);
+            Assert.Equal("CRÉDITO", (string)compra["FormaPagto"]);
             var itens = NoServidor(s => s.ComprasItens);
             Assert.All(itens, i => Assert.Equal((int)compra["Id"], (int)i["CompraId"]));
             Assert.Equal(new[] { "1:2:216", "3:1:15" }, itens.Select(i => $"{i["ProdutoVendaId"]}:{(double)i["Qtde"]}:{(double)i["Total"]}").OrderBy(x => x));

@@ -32,8 +32,8 @@ namespace TelsaNo.ViewModel
         #endregion
 
         /// <summary>
-        /// Only runs when CaminhoPabxSms is set. One POST with the whole message is sent for each
-        /// space-separated word in Telefone. All errors are ignored.
+        /// Only runs when CaminhoPabxSms is set. One POST is sent for each space-separated number
+        /// in Telefone, carrying that number and the message. All errors are ignored.
         /// </summary>
         public async Task EnviarSMS(MensagemModel mensagem)
         {
@@ -50,7 +50,7 @@ namespace TelsaNo.ViewModel
                             using (HttpClient _cliente = new HttpClient())
                             {
                                 string _uri = Global.Uri + string.Format("empresapermissao/enviarsms/{0}", Global.CodEmpresa);
-                                var content = new StringContent(JsonConvert.SerializeObject(mensagem), Encoding.UTF8, "application/json");
+                                var content = new StringContent(JsonConvert.SerializeObject(new MensagemModel { Telefone = tel, Mensagem = mensagem.Mensagem }), Encoding.UTF8, "application/json");
                                 await _cliente.PostAsync(_uri, content);
                             }
                         }

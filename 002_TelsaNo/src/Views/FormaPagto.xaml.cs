@@ -201,7 +201,7 @@ namespace TelsaNo.Views
 
                 _listaEntregas.FormaPagto = forma;
 
-                if (Global.AtivarModoOffLine == false && _listaEntregas.Id != 0)
+                if (Global.AtivarModoOffLine == false)
                 {
                     StringContent conteudo = new StringContent(JsonConvert.SerializeObject(_listaEntregas), Encoding.UTF8, "application/json");
 

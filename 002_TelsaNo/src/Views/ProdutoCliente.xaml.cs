@@ -217,14 +217,17 @@ namespace TelsaNo.Views
                 var res = await meioPagamentoVM.GetMeioPagamento(Global.CodEmpresa, Global.AtivarModoOffLine);
                 if (res != null)
                 {
-                    // The "MULTIPLAS FORMAS" option is added only if the lookup did not already
-                    // return it.
-                    if (!res.Where(x => x.Descricao.Equals("MULTIPLAS FORMAS")).Any())
+                    if (Global.AtivarModoOffLine)
                     {
-                        res.Add(new MeioPagamento()
+                        // Only offline mode adds the "MULTIPLAS FORMAS" option, and only if the
+                        // lookup did not already return it.
+                        if (!res.Where(x => x.Descricao.Equals("MULTIPLAS FORMAS")).Any())
                         {
-                            Descricao = "MULTIPLAS FORMAS"
-                        });
+                            res.Add(new MeioPagamento()
+                            {
+                                Descricao = "MULTIPLAS FORMAS"
+                            });
+                        }
                     }
                     // The picker holds plain description strings, so other code compares
                     // SelectedItem with text such as "NOTA".

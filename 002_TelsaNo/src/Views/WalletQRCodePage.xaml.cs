@@ -48,8 +48,8 @@ namespace TelsaNo.Views
                 {
                     // The returned Task is not awaited, so exceptions from this tick go only to
                     // ConfirmarPedido's own catch, and a new tick can start while the previous
-                    // check is still running; the IsBusy guard inside makes such overlapping ticks
-                    // return at once.
+                    // check is still running; the IsBusy and _continua guards inside make such
+                    // overlapping ticks, and a tick after approval or cancel, return at once.
                     ConfirmarPedido();
                     // Returning false stops the timer. _continua is cleared only once the order is
                     // approved or cancelled, so until then the status is polled every 3 seconds.
@@ -192,8 +192,9 @@ namespace TelsaNo.Views
         async Task ConfirmarPedido()
         {
             // IsBusy is shared with btCancelar_Clicked, so a timer tick and a cancel never query
-            // or change the same order at the same time.
-            if (IsBusy)
+            // or change the same order at the same time. Once the order is approved or cancelled
+            // (_continua false), the approved path is never run again.
+            if (IsBusy || !_continua)
                 return;
 
             try
