@@ -12,11 +12,6 @@ namespace InTheHand.Net
             _endereco = address & 0xFFFFFFFFFFFFUL;
         }
 
-        public ulong ToUInt64()
-        {
-            return _endereco;
-        }
-
         public override bool Equals(object obj)
         {
             return obj is BluetoothAddress outro && outro._endereco == _endereco;

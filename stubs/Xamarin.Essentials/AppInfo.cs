@@ -1,5 +1,4 @@
 // Stand-in for Xamarin.Essentials AppInfo, DeviceInfo and VersionTracking, read from Aparelho.
-using System.Collections.Generic;
 
 namespace Xamarin.Essentials
 {
@@ -29,13 +28,9 @@ namespace Xamarin.Essentials
 
     public static class VersionTracking
     {
-        static readonly List<string> _versoes = new List<string>();
-
-        /// <summary>Records the running version in the version history.</summary>
+        /// <summary>Nothing reads the version history here, so nothing is kept.</summary>
         public static void Track()
         {
-            if (!_versoes.Contains(AppInfo.VersionString))
-                _versoes.Add(AppInfo.VersionString);
         }
     }
 }

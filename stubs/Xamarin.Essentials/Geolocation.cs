@@ -36,13 +36,11 @@ namespace Xamarin.Essentials
         {
             Latitude = latitude;
             Longitude = longitude;
-            Timestamp = DateTimeOffset.UtcNow;
         }
 
         public double Latitude { get; set; }
         public double Longitude { get; set; }
         public double? Speed { get; set; }
-        public DateTimeOffset Timestamp { get; set; }
     }
 
     public class Placemark

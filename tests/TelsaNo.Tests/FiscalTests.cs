@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using SQLite;
@@ -11,8 +12,6 @@ using Local = TelsaNo.NFCe.Model;
 using TelsaNo.Phone;
 using TelsaNo.Server;
 using Xunit;
-using ZXing;
-using ZXing.Common;
 
 namespace TelsaNo.Tests
 {
@@ -188,6 +187,11 @@ namespace TelsaNo.Tests
                 Assert.Contains("<qCom>2.00</qCom><vUnCom>110.00</vUnCom>", xml);
                 Assert.Contains("<cProd>3</cProd><cEAN>SEM GTIN</cEAN><xProd>AGUA MINERAL 20L</xProd>", xml);
                 Assert.Contains("<vNF>235.00</vNF>", xml);
+                Assert.Contains("<tPag>17</tPag><vPag>235.00</vPag>", xml);
+                // QR: chNFe|2|tpAmb|IdToken, then the SHA-1 (lowercase hex) of that and the branch's CSC.
+                var qr = cupom.Chave + "|2|2|1";
+                qr += "|" + Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(qr + "5E3A9C1B-7D24-4F86-A0B3-2C9D8E7F6A51"))).ToLowerInvariant();
+                Assert.Contains("?p=" + qr + "]]></qrCode>", xml);
 
                 var impresso = TextoImpresso();
                 Assert.Contains("DOCUMENTO AUXILIAR DA NOTA FISCAL DE CONSUMIDOR ELETRONICA", impresso);
@@ -195,6 +199,7 @@ namespace TelsaNo.Tests
                 Assert.Contains("CONSUMIDOR - CPF 15350946056", impresso);
                 Assert.Contains("NFC-e n. 1 Serie 21", impresso);
                 Assert.Contains("PEDIDO: 50002", impresso);
+                Assert.Contains("Data de autorizacao", impresso);
                 Assert.Equal(cupom.QrCodeUrl, ImpressaoTests.LerQrCode(ImpressaoTests.Imagens(File.ReadAllBytes(Captura)).Last()));
 
                 long antes = TamanhoCaptura;
@@ -274,6 +279,7 @@ namespace TelsaNo.Tests
                 Assert.Contains("<dest><CPF>11144477735</CPF>", xml);
                 Assert.Contains("CFP/CNPJ: 11144477735", TextoImpresso());
                 Assert.Contains("RUA PADRE EUSTAQUIO, CARLOS PRATES, 30710580, BELO HORIZONTE - MG", TextoImpresso());
+                Assert.Equal(nota.Chave, ImpressaoTests.LerCode128(ImpressaoTests.Imagens(File.ReadAllBytes(Captura)).Last()));
             }
             finally
             {
@@ -308,7 +314,7 @@ namespace TelsaNo.Tests
                 var imagens = ImpressaoTests.Imagens(bytes);
                 Assert.Equal(2, imagens.Count);
                 string codigoBarras = new HttpClient().GetStringAsync(Endereco + "/api/boleto/1001/50003").Result;
-                Assert.Contains("\"Codigobarras\":\"" + LerItf(imagens[0]) + "\"", codigoBarras);
+                Assert.Contains("\"Codigobarras\":\"" + ImpressaoTests.LerItf(imagens[0]) + "\"", codigoBarras);
                 Assert.True(imagens[1].GetLength(1) < imagens[0].GetLength(1));
             }
             finally
@@ -437,18 +443,6 @@ namespace TelsaNo.Tests
             {
                 telefone.Encerrar();
             }
-        }
-
-        /// <summary>The slip's bars run across the paper, so the image is read turned a quarter.</summary>
-        static string LerItf(bool[,] img)
-        {
-            int w = img.GetLength(1), h = img.GetLength(0);
-            var cinza = new byte[w * h];
-            for (int y = 0; y < h; y++)
-                for (int x = 0; x < w; x++)
-                    cinza[y * w + x] = img[y, x] ? (byte)0 : (byte)255;
-            var bitmap = new BinaryBitmap(new HybridBinarizer(new RGBLuminanceSource(cinza, w, h, RGBLuminanceSource.BitmapFormat.Gray8)));
-            return new ZXing.OneD.ITFReader().decode(bitmap, new Dictionary<DecodeHintType, object> { { DecodeHintType.TRY_HARDER, true } }).Text;
         }
     }
 }

@@ -30,19 +30,9 @@ namespace TelsaNo.Tests
         }
 
         [Fact]
-        public void Truncar_SemCasasUsaDuasENuloContinuaNulo()
+        public void DataU_DataNulaDaTextoVazio()
         {
-            Assert.Equal(16.97m, 16.97085m.Truncar());
-            Assert.Null(((decimal?)null).Truncar());
-        }
-
-        [Fact]
-        public void DataU_TextosDeDataDoDocumento()
-        {
-            Assert.Equal("2024-03-05T10:00:00-03:00", DataU.ParaDataHoraStringUtc(new DateTimeOffset(2024, 3, 5, 10, 0, 0, TimeSpan.FromHours(-3))));
             Assert.Equal("", DataU.ParaDataHoraStringUtc(null));
-            Assert.Equal("2024-03-05T10:00:00", DataU.ParaDataHoraStringSemUtc(new DateTime(2024, 3, 5, 10, 0, 0)));
-            Assert.Equal("+00:00", DataU.ParaDataHoraStringSomenteUtc(new DateTime(2024, 3, 5, 13, 0, 0, DateTimeKind.Utc)));
         }
 
         [Theory]

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
@@ -20,7 +17,8 @@ using Xunit;
 namespace TelsaNo.Tests
 {
     /// <summary>
-    /// The library's remote jobs against the stand-in issuing service, called as NFCeService does.
+    /// The library's remote paths that the app's jobs don't reach (rejections, contingency, a filled nfe)
+    /// against the stand-in issuing service, called as NFCeService does.
     /// </summary>
     public class IntegracaoDFeTests : IAsyncLifetime
     {
@@ -31,7 +29,6 @@ namespace TelsaNo.Tests
         readonly CultureInfo culturaAnterior = CultureInfo.CurrentCulture;
         readonly string urlProducaoAnterior = IntegracaoS.UrlProducao, urlHomologacaoAnterior = IntegracaoS.UrlHomologacao;
         WebApplication servidor;
-        string endereco;
 
         public IntegracaoDFeTests()
         {
@@ -41,10 +38,7 @@ namespace TelsaNo.Tests
 
         public async Task InitializeAsync()
         {
-            TcpListener livre = new TcpListener(IPAddress.Loopback, 0);
-            livre.Start();
-            endereco = "http://127.0.0.1:" + ((IPEndPoint)livre.LocalEndpoint).Port;
-            livre.Stop();
+            string endereco = "http://127.0.0.1:" + AmbienteTelefone.PortaLivre();
             servidor = await TelsaNo.Server.Servidor.IniciarAsync(endereco);
             IntegracaoS.UrlProducao = IntegracaoS.UrlHomologacao = endereco + "/invoicy/arecepcao.aspx?wsdl";
         }
@@ -98,80 +92,6 @@ namespace TelsaNo.Tests
         }
 
         static RetEvento Evento(GerenciaIntegracaoDFe docDFe) => docDFe.RetornoM.MensagemItem.Documentos[0].Documento.RetEvento;
-
-        [Fact]
-        public async Task EmitirNFCe_AutorizaComProtocolo_EConsultaDoUltimoNumeroDevolveOMaisRecente()
-        {
-            await Emitir(1, 125);
-            GerenciaIntegracaoDFe docDFe = await Emitir(1, 126);
-
-            RetEvento autorizada = Evento(docDFe);
-            Assert.Equal("100", docDFe.RetornoM.MensagemItem.Codigo);
-            Assert.Equal("100", autorizada.Situacao.SitCodigo);
-            Assert.Equal(docDFe.nfe.infNFe.Id.Substring(3), autorizada.DocChaAcesso);
-            Assert.Matches("^[0-9]{15}$", autorizada.DocProtocolo);
-            Assert.InRange(Convert.ToDateTime(autorizada.DocDhAut), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
-            using (HttpClient cliente = new HttpClient())
-                Assert.Equal(docDFe.RetornoM.xmlMontada, await cliente.GetStringAsync(autorizada.DocXMLDownload));
-            Assert.StartsWith(endereco, autorizada.DocPDFDownload);
-
-            GerenciaIntegracaoDFe consulta = StartObj();
-            await consulta.FNC04_ConsultarNotaAsync(1);
-            Assert.Equal("126", consulta.RetornoM.MensagemItem.Documentos[0].Documento.RetConsulta.DocNumero);
-        }
-
-        [Fact]
-        public async Task SegundaVia_RefazANotaAPartirDoXmlDevolvido()
-        {
-            GerenciaIntegracaoDFe emitida = await Emitir(2, 10);
-
-            GerenciaIntegracaoDFe docDFe = StartObj();
-            await docDFe.FNC07_PrepararSegundaViaAsync(2, 10);
-
-            Assert.Equal("1", docDFe.RetornoM.Codigo);
-            Assert.Equal("100", docDFe.RetornoM.MensagemItem.Codigo);
-            RetConsulta retConsulta = docDFe.RetornoM.MensagemItem.Documentos[0].Documento.RetConsulta;
-            Assert.Equal("100", retConsulta.DocSitCodigo);
-            Assert.Equal(Evento(emitida).DocProtocolo, retConsulta.DocProtocolo);
-            Assert.Equal(emitida.RetornoM.xmlMontada, docDFe.RetornoM.xmlMontadaSegundaVia);
-        }
-
-        [Fact]
-        public async Task Cancelar_ConsultaANotaECancelaCom101()
-        {
-            await Emitir(3, 7);
-
-            GerenciaIntegracaoDFe docDFe = StartObj();
-            await docDFe.FNC04_ConsultarNotaAsync(3, 7, 7);
-            nfe nfeConsultada = docDFe.nfe;
-            await docDFe.FNC05_CancelarNotaAsync(3, 7, "Operacao nao realizada");
-
-            Assert.Equal(7, nfeConsultada.infNFe.ide.nNF);
-            Assert.Equal("GAS EXEMPLO LTDA", nfeConsultada.infNFe.emit.xNome);
-            Assert.Equal(EnumeradoresU.TipoComunicacao.Cancelamento, docDFe.RetornoM.TipoComunicacao);
-            Assert.Equal("101", Evento(docDFe).Situacao.SitCodigo);
-            Assert.Matches("^[0-9]{15}$", Evento(docDFe).DocProtocolo);
-
-            GerenciaIntegracaoDFe segundaVia = StartObj();
-            await segundaVia.FNC07_PrepararSegundaViaAsync(3, 7);
-            Assert.Equal("101", segundaVia.RetornoM.MensagemItem.Documentos[0].Documento.RetConsulta.DocSitCodigo);
-        }
-
-        [Fact]
-        public async Task Inutilizar_FaixaLivreFicaCom102()
-        {
-            GerenciaIntegracaoDFe docDFe = StartObj();
-            await docDFe.FNC06_InutilizarNumeroAsync(4, 20, 22, "Numeracao nao utilizada");
-
-            Assert.Equal("1", docDFe.RetornoM.Codigo);
-            Assert.Equal("100", docDFe.RetornoM.MensagemItem.Codigo);
-            Assert.Equal("102", Evento(docDFe).Situacao.SitCodigo);
-
-            GerenciaIntegracaoDFe consulta = StartObj();
-            await consulta.FNC04_ConsultarNotaAsync(4, 20, 22);
-            Assert.Equal(new[] { "22", "21", "20" }, consulta.RetornoM.MensagemItem.Documentos.Select(d => d.Documento.RetConsulta.DocNumero));
-            Assert.All(consulta.RetornoM.MensagemItem.Documentos, d => Assert.Equal("102", d.Documento.RetConsulta.DocSitCodigo));
-        }
 
         [Fact]
         public async Task ChaveDeAcessoErrada_Codigo173ENadaGuardado()

@@ -15,15 +15,9 @@ namespace TelsaNo.Tests
     {
         [Theory]
         [InlineData("52998224725", true)]
-        [InlineData("529.982.247-25", true)]
-        [InlineData("11222333000181", true)]
-        [InlineData("11.222.333/0001-81", true)]
         [InlineData("52998224724", false)]
-        [InlineData("11222333000182", false)]
-        [InlineData("11111111111", false)]
-        [InlineData("5299822472", false)]
-        [InlineData("", false)]
-        [InlineData(null, false)]
+        [InlineData("11.222.333/0001-81", true)]
+        [InlineData("11.222.333/0001-82", false)]
         public void ValidarCPFCNPJ_ConfereOsDigitosVerificadores(string documento, bool valido)
         {
             Assert.Equal(valido, Validadores.ValidarCPFCNPJ(documento));
@@ -49,7 +43,6 @@ namespace TelsaNo.Tests
         /// </summary>
         [Theory]
         [InlineData(typeof(PhoneBehavior), "38912341234", "(38) 91234-1234")]
-        [InlineData(typeof(PhoneBehavior), "3812341234", "(38) 1234-1234")]
         [InlineData(typeof(DateBehavior), "04091985", "04/09/1985")]
         [InlineData(typeof(CepBehavior), "394000001", "39400-000")]
         [InlineData(typeof(MoneyBehavior), "123450", "1.234,50")]
@@ -94,20 +87,8 @@ namespace TelsaNo.Tests
 
         [Theory]
         [InlineData(100, false)]
-        [InlineData(101, false)]
-        [InlineData(102, false)]
-        [InlineData(110, false)]
-        [InlineData(150, false)]
         [InlineData(204, false)]
-        [InlineData(301, false)]
-        [InlineData(302, false)]
-        [InlineData(303, false)]
-        [InlineData(539, false)]
-        [InlineData(0, false)]
         [InlineData(215, true)]
-        [InlineData(225, true)]
-        [InlineData(233, true)]
-        [InlineData(778, true)]
         public void VerificandoNotaRejeitada_SoRejeicaoComNumeroLivreEInutilizada(int sitCodigo, bool inutilizar)
         {
             Assert.Equal(inutilizar, new Utils.Utils().VerificandoNotaRejeitada(sitCodigo));

@@ -17,7 +17,7 @@ namespace TelsaNo.Utils
         /// </summary>
         public bool IsConected()
         {
-            return Connectivity.NetworkAccess == NetworkAccess.Internet;
+            return NFCe.Service.Util.Conectivity.Isconected();
         }
 
         public async Task<bool> CheckPermissionsLocation()

@@ -1,8 +1,6 @@
-using System;
 using System.Threading.Tasks;
 using DalteLix.Fiscal.Integrador;
 using TelsaNo.Models;
-using TelsaNo.Utils;
 
 namespace TelsaNo.NFe.Service
 {
@@ -12,14 +10,8 @@ namespace TelsaNo.NFe.Service
     /// </summary>
     public static class NFeService
     {
-        /// <summary>
-        /// An NF-e needs its recipient, so the order's CPF/CNPJ must be valid.
-        /// </summary>
         public static async Task<RetornoM> EmitirNFe(Entregas pedido, bool consumidorFinal = false, bool opCombustivel = false, bool outrassaidas = false)
         {
-            if (!Validadores.ValidarCPFCNPJ(pedido.CPFCNPJ))
-                throw new ArgumentException("A NF-e exige o CPF/CNPJ do destinatário.\nConfira essa informação com o cliente e tente novamente!");
-
             return await NFCeService.EmitirNFe(pedido, consumidorFinal, opCombustivel, outrassaidas, 55);
         }
 

@@ -12,7 +12,6 @@ namespace Android.App
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
-        protected virtual void OnRestart() { }
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnStop() { }
@@ -20,7 +19,6 @@ namespace Android.App
 
         internal void PerformCreate(Bundle icicle) => OnCreate(icicle);
         internal void PerformStart() => OnStart();
-        internal void PerformRestart() => OnRestart();
         internal void PerformResume() => OnResume();
         internal void PerformPause() => OnPause();
         internal void PerformStop() => OnStop();
@@ -41,7 +39,6 @@ namespace Android.App
     {
         public virtual void CallActivityOnCreate(Activity activity, Bundle icicle) => activity.PerformCreate(icicle);
         public virtual void CallActivityOnStart(Activity activity) => activity.PerformStart();
-        public virtual void CallActivityOnRestart(Activity activity) => activity.PerformRestart();
         public virtual void CallActivityOnResume(Activity activity) => activity.PerformResume();
         public virtual void CallActivityOnPause(Activity activity) => activity.PerformPause();
         public virtual void CallActivityOnStop(Activity activity) => activity.PerformStop();
@@ -53,17 +50,7 @@ namespace Android.App
     {
         public string Label { get; set; }
         public string Icon { get; set; }
-        public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
-        public LaunchMode LaunchMode { get; set; }
-    }
-
-    public enum LaunchMode
-    {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3
     }
 }

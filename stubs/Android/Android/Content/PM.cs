@@ -1,4 +1,4 @@
-// Stand-in for Android.Content.PM: the configuration-change flags of [Activity] and permission results.
+// Stand-in for Android.Content.PM: the configuration-change flags of [Activity].
 using System;
 
 namespace Android.Content.PM
@@ -11,11 +11,5 @@ namespace Android.Content.PM
         UiMode = 0x200,
         ScreenSize = 0x400,
         SmallestScreenSize = 0x800
-    }
-
-    public enum Permission
-    {
-        Denied = -1,
-        Granted = 0
     }
 }

@@ -7,8 +7,6 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        S = 31,
-        SV2 = 32,
         Tiramisu = 33
     }
 
