@@ -67,15 +67,14 @@ namespace DalteLix.Fiscal.Integrador
             if (MensagemItem.Documentos == null) return;
             if (MensagemItem.Documentos.Count == 0) return;
             if (MensagemItem.Documentos[0].Documento == null) return;
-            // The guard passes when only one of the two results exists, so the branch below can
-            // still find its own result null and throw; RetornoM.Resumir checks the matching
-            // result before calling this only inside its own later checks, and its try swallows
-            // such a throw.
+            // The guard passes when only one of the two results exists, so each branch below
+            // returns when its own result is null.
             if ((MensagemItem.Documentos[0].Documento.RetConsulta == null) && (MensagemItem.Documentos[0].Documento.RetEvento == null)) return;
 
             if (this.TipoComunicacao == EnumeradoresU.TipoComunicacao.Consulta)
             {
                 var rc = MensagemItem.Documentos[0].Documento.RetConsulta;
+                if (rc == null) return;
 
                 this.DocSitCodigo = rc.DocSitCodigo;
                 this.DocSitDescricao = rc.DocSitDescricao;
@@ -115,6 +114,7 @@ namespace DalteLix.Fiscal.Integrador
             else if (this.TipoComunicacao != EnumeradoresU.TipoComunicacao.Nenhuma)
             {
                 var re = MensagemItem.Documentos[0].Documento.RetEvento;
+                if (re == null) return;
 
                 // The event's situation replaces the document situation; a missing Situacao gives
                 // empty code and description.
