@@ -1019,9 +1019,9 @@ namespace DalteLix.Fiscal.Negocio
 
                         dadosTagTemp = FuncoesApoioU.ProcurarValorTag(strTagICMS, "orig");
                         int ICMSSN101_orig = ValidacoesU.EhNum(dadosTagTemp, TipoConversao.Inteiro) ? ConversoesU.ParaInt(dadosTagTemp) : 0;
-                        // The value is read from the tag "pCreXMLN" and passed on as the credit
+                        // The value is read from the tag "pCredSN" and passed on as the credit
                         // rate argument.
-                        dadosTagTemp = FuncoesApoioU.ProcurarValorTag(strTagICMS, "pCreXMLN");
+                        dadosTagTemp = FuncoesApoioU.ProcurarValorTag(strTagICMS, "pCredSN");
                         decimal ICMSSN101_valorAliqCalCredSN = ValidacoesU.EhNum(dadosTagTemp, TipoConversao.Decimal) ? ConversoesU.ParaDec(dadosTagTemp) : 0.00M;
                         dadosTagTemp = FuncoesApoioU.ProcurarValorTag(strTagICMS, "vCredICMSSN");
                         decimal ICMSSN101_vCredICMSSN = ValidacoesU.EhNum(dadosTagTemp, TipoConversao.Decimal) ? ConversoesU.ParaDec(dadosTagTemp) : 0.00M;
@@ -1072,7 +1072,7 @@ namespace DalteLix.Fiscal.Negocio
                         decimal ICMSSN201_pICMSST = ValidacoesU.EhNum(dadosTagTemp, TipoConversao.Decimal) ? ConversoesU.ParaDec(dadosTagTemp) : 0.00M;
                         dadosTagTemp = FuncoesApoioU.ProcurarValorTag(strTagICMS, "vICMSST");
                         decimal ICMSSN201_vICMSST = ValidacoesU.EhNum(dadosTagTemp, TipoConversao.Decimal) ? ConversoesU.ParaDec(dadosTagTemp) : 0.00M;
-                        dadosTagTemp = FuncoesApoioU.ProcurarValorTag(strTagICMS, "pCreXMLN");
+                        dadosTagTemp = FuncoesApoioU.ProcurarValorTag(strTagICMS, "pCredSN");
                         decimal ICMSSN201_valorAliqCalCredSN = ValidacoesU.EhNum(dadosTagTemp, TipoConversao.Decimal) ? ConversoesU.ParaDec(dadosTagTemp) : 0.00M;
                         dadosTagTemp = FuncoesApoioU.ProcurarValorTag(strTagICMS, "vCredICMSSN");
                         decimal ICMSSN201_vCredICMSSN = ValidacoesU.EhNum(dadosTagTemp, TipoConversao.Decimal) ? ConversoesU.ParaDec(dadosTagTemp) : 0.00M;
@@ -1216,8 +1216,8 @@ namespace DalteLix.Fiscal.Negocio
                         decimal? ICMSSN900_vICMSST = null;
                         if (ValidacoesU.EhNum(dadosTagTemp, TipoConversao.Decimal))
                             ICMSSN900_vICMSST = ConversoesU.ParaDec(dadosTagTemp);
-                        // As in ICMSSN101, the credit rate is read from "pCreXMLN".
-                        dadosTagTemp = FuncoesApoioU.ProcurarValorTag(strTagICMS, "pCreXMLN");
+                        // As in ICMSSN101, the credit rate is read from "pCredSN".
+                        dadosTagTemp = FuncoesApoioU.ProcurarValorTag(strTagICMS, "pCredSN");
                         decimal? ICMSSN900_valorAliqCalCredSN = null;
                         if (ValidacoesU.EhNum(dadosTagTemp, TipoConversao.Decimal))
                             ICMSSN900_valorAliqCalCredSN = ConversoesU.ParaDec(dadosTagTemp);
