@@ -142,22 +142,22 @@ namespace DalteLix.Fiscal.Negocio
                 sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vServ");
                 if (ValidacoesU.EhNum(sAux, EnumeradoresU.TipoConversao.Decimal)) vServ = ConversoesU.ParaDec(sAux);
 
-                sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vBC_2");
+                sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vBC");
                 if (ValidacoesU.EhNum(sAux, EnumeradoresU.TipoConversao.Decimal)) vBC_2 = ConversoesU.ParaDec(sAux);
 
                 sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vISS");
                 if (ValidacoesU.EhNum(sAux, EnumeradoresU.TipoConversao.Decimal)) vISS = ConversoesU.ParaDec(sAux);
 
-                sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vPIS_2");
+                sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vPIS");
                 if (ValidacoesU.EhNum(sAux, EnumeradoresU.TipoConversao.Decimal)) vPIS_2 = ConversoesU.ParaDec(sAux);
 
-                sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vCOFINS_2");
+                sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vCOFINS");
                 if (ValidacoesU.EhNum(sAux, EnumeradoresU.TipoConversao.Decimal)) vCOFINS_2 = ConversoesU.ParaDec(sAux);
 
                 sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vDeducao");
                 if (ValidacoesU.EhNum(sAux, EnumeradoresU.TipoConversao.Decimal)) vDeducao = ConversoesU.ParaDec(sAux);
 
-                sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vOutro_2");
+                sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vOutro");
                 if (ValidacoesU.EhNum(sAux, EnumeradoresU.TipoConversao.Decimal)) vOutro_2 = ConversoesU.ParaDec(sAux);
 
                 sAux = FuncoesApoioU.ProcurarValorTag(strTagISSQNTot, "vDescIncond");
