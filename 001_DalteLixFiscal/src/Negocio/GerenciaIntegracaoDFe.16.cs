@@ -49,10 +49,9 @@ namespace DalteLix.Fiscal.Negocio
 
                 #region vagao
 
-                // This runs before the "reboque" section assigns _strStrValorTagReboque, so the
-                // search text is always the empty string here and vagao is only passed as null
-                // unless ProcurarValorTag returns something for an empty input.
-                _strValorTag = FuncoesApoioU.ProcurarValorTag(_strStrValorTagReboque, "vagao");
+                // vagao is a direct child of transp, so it is read from the transp text and
+                // passed as null when absent.
+                _strValorTag = FuncoesApoioU.ProcurarValorTag(_strValorTagTransp, "vagao");
                 if (ValidacoesU.EhStrValida(_strValorTag))
                     _srtVagao = _strValorTag;
 
@@ -60,9 +59,9 @@ namespace DalteLix.Fiscal.Negocio
 
                 #region balsa
 
-                // Same ordering as vagao: _strStrValorTagReboque has not been filled yet at this
-                // point, so balsa is read from the empty initial value.
-                _strValorTag = FuncoesApoioU.ProcurarValorTag(_strStrValorTagReboque, "balsa");
+                // Same as vagao: balsa is a direct child of transp and is read from the transp
+                // text.
+                _strValorTag = FuncoesApoioU.ProcurarValorTag(_strValorTagTransp, "balsa");
                 if (ValidacoesU.EhStrValida(_strValorTag))
                     _srtBalsa = _strValorTag;
 
