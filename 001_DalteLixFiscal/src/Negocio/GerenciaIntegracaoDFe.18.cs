@@ -183,14 +183,14 @@ namespace DalteLix.Fiscal.Negocio
                     decimal? valorTotalTributos = tag_imp.vTotTrib == 0 ? (decimal?)null : tag_imp.vTotTrib;
 
                     // The GTIN rule depends on the model in nfe.ide.mod. For model 55, an invalid
-                    // cEAN blanks both codes. For model 65, a valid cEAN replaces both codes with
+                    // cEAN blanks both codes. For model 65, an invalid cEAN replaces both codes with
                     // the literal "SEM GTIN". Any other case keeps them as read.
                     if (this.nfe.infNFe.ide.mod == 55 && ValidacoesU.EhStrInvalida(tag_prod.cEAN))
                     {
                         cEANTrib = cEAN = string.Empty;
                     }
 
-                    else if (this.nfe.infNFe.ide.mod == 65 && ValidacoesU.EhStrValida(tag_prod.cEAN))
+                    else if (this.nfe.infNFe.ide.mod == 65 && ValidacoesU.EhStrInvalida(tag_prod.cEAN))
                     {
                         cEANTrib = cEAN = "SEM GTIN";
                     }
