@@ -270,7 +270,7 @@ namespace DalteLix.Fiscal.Negocio
         }
         /// <summary>
         /// Builds the totals from the items instead of taking them from the caller. Only vProd,
-        /// vDesc, vTotTrib, vBC and vICMS are summed. Every other total, including vPIS, vCOFINS,
+        /// vDesc, vTotTrib, vBC, vICMS, vBCST and vST are summed. Every other total, including vPIS, vCOFINS,
         /// vIPI and vFrete, stays zero. Any failure, for example an item without imposto or ICMS,
         /// is caught and reported as -1.
         /// </summary>
@@ -339,10 +339,10 @@ namespace DalteLix.Fiscal.Negocio
                     }
                     else if (det.imposto.ICMS.GetType() == typeof(ICMS30))
                     {
-                        // For ICMS30 the ST base and ST value are added into the plain vBC and
-                        // vICMS totals.
-                        icmsTot.vBC += ((ICMS30)det.imposto.ICMS).vBCST;
-                        icmsTot.vICMS += ((ICMS30)det.imposto.ICMS).vICMSST;
+                        // For ICMS30 the ST base and ST value are added into the vBCST and
+                        // vST totals.
+                        icmsTot.vBCST += ((ICMS30)det.imposto.ICMS).vBCST;
+                        icmsTot.vST += ((ICMS30)det.imposto.ICMS).vICMSST;
                     }
                     else if (det.imposto.ICMS.GetType() == typeof(ICMS40))
                     {
@@ -412,8 +412,8 @@ namespace DalteLix.Fiscal.Negocio
                     }
                 }
 
-                // Every term other than vProd and vDesc is still zero here, so this reduces to
-                // vProd - vDesc. For example, items of 100.00 and 50.00 with a 10.00 discount give
+                // Every term other than vProd, vDesc and vST is still zero here, so this reduces to
+                // vProd - vDesc + vST. For example, items of 100.00 and 50.00 with a 10.00 discount and no ST give
                 // vNF 140.00.
                 icmsTot.vNF = icmsTot.vProd - icmsTot.vDesc - icmsTot.vICMSDeson.GetValueOrDefault() + icmsTot.vST + icmsTot.vFCPST + icmsTot.vFrete + icmsTot.vSeg + icmsTot.vOutro + icmsTot.vII + icmsTot.vIPI + icmsTot.vIPIDevol.GetValueOrDefault();
 
