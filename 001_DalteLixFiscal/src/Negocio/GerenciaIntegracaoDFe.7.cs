@@ -592,10 +592,11 @@ namespace DalteLix.Fiscal.Negocio
                     card = card
                 });
 
-                // vTroco lives on the pag group, not on the payment entry. Every call overwrites
-                // it, including with null when it is omitted, so the last call decides the change
-                // value.
-                this.nfe.infNFe.pag.vTroco = FuncoesApoioU.Truncar(vTroco, 2);
+                // vTroco lives on the pag group, not on the payment entry. Every call that passes
+                // it overwrites it; when it is omitted the earlier value is kept, so the last call
+                // with a value decides the change value.
+                if (vTroco.HasValue)
+                    this.nfe.infNFe.pag.vTroco = FuncoesApoioU.Truncar(vTroco, 2);
 
                 //TAG21
                 TAG21_PrepararDadosPag();
