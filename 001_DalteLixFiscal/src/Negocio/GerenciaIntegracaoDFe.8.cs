@@ -2,6 +2,7 @@ using DalteLix.Fiscal.Integrador;
 using DalteLix.Fiscal.Modelo;
 using DalteLix.Fiscal.Util;
 using System;
+using System.Text;
 
 namespace DalteLix.Fiscal.Negocio
 {
@@ -163,7 +164,7 @@ namespace DalteLix.Fiscal.Negocio
                     // for example day 5 becomes "05".
                     var tipoDeEmissao = nfe.infNFe.ide.dhEmi.Day.ToString("D2");
                     var totalNota = FuncoesApoioU.FormatoDecimalString(nfe.infNFe.total.ICMSTot.vNF);
-                    var digestValue = signature;
+                    var digestValue = BitConverter.ToString(Encoding.ASCII.GetBytes(signature)).Replace("-", string.Empty).ToLower();
 
 
                     // #diaEmissao (dd) - Dia da emissão
