@@ -150,15 +150,15 @@ namespace TelsaNo.Boleto.Service
                 List<string> Mensagens = new List<string>();
 
                 // A pipe splits the message into separate slip lines, e.g. "A|B" gives two
-                // entries. A null message throws here.
-                if (boleto.Mensagem.Contains("|"))
+                // entries. A null message adds no line.
+                if (boleto.Mensagem != null && boleto.Mensagem.Contains("|"))
                 {
                     foreach (var s in boleto.Mensagem.Split('|').ToArray())
                     {
                         Mensagens.Add(s);
                     }
                 }
-                else
+                else if (boleto.Mensagem != null)
                 {
                     Mensagens.Add(boleto.Mensagem);
                 }
