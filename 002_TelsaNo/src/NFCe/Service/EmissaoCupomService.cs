@@ -31,8 +31,8 @@ namespace TelsaNo.NFCe.Service
             cupom.CPFCNPJ = pedido.CPFCNPJ;
 
             // Takes the fifth comma-separated field of the address as the state. With fewer than
-            // five fields the index throws; the ?. does not prevent that.
-            var UF = pedido.Endereco.Split(',')?[4].Replace(" ", "");
+            // five fields the state is null.
+            var UF = pedido.Endereco.Split(',').ElementAtOrDefault(4)?.Replace(" ", "");
             if (UF == "RJ")
             {
                 if (pedido.CodCliente != 0)

@@ -414,6 +414,7 @@ namespace TelsaNo.NFe.Service
 
                     for (int i = 0; i < endArray.Length; i++)
                         endArray[i] = endArray[i].TrimStart();
+                    Array.Resize(ref endArray, Math.Max(endArray.Length, 5));
 
                     #endregion
 
@@ -490,8 +491,8 @@ namespace TelsaNo.NFe.Service
                     if (!string.IsNullOrWhiteSpace(cupom.CPFCNPJ))
                     {
                         // The recipient address comes from the comma-split Endereco and uses
-                        // positions 0 to 4. An address with fewer than five comma parts makes the
-                        // indexing throw.
+                        // positions 0 to 4. An address with fewer than five comma parts leaves the
+                        // missing ones null.
                         docDFe.OBJ03_IniciarDadosDestinatario(
                                       cupom.CPFCNPJ.Length > 11,
                                       cnpj,
