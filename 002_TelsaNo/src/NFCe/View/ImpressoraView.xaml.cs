@@ -103,11 +103,11 @@ namespace TelsaNo.NFCe.View
                         }
                     }
 
-                    // The timeout is written before maker and model. If either of those selections
-                    // changes, pckModelo_SelectedIndexChanged resets the timeout to 20000.
-                    etrTimeout.Text = ConfigImpressora.Timeout;
+                    // The timeout is written after maker and model, because a change to either of
+                    // those selections makes pckModelo_SelectedIndexChanged reset it to 20000.
                     pckFabricante.SelectedItem = ConfigImpressora.Fabricante;
                     pckModelo.SelectedItem = ConfigImpressora.Modelo;
+                    etrTimeout.Text = ConfigImpressora.Timeout;
                 }
             }
             catch (Exception ex)
@@ -272,9 +272,13 @@ namespace TelsaNo.NFCe.View
                 if (lista?.Count > 0)
                 {
                     // Unnamed devices are skipped because the picker stores only names. The saved
-                    // NomePareamento is matched back by name in OnAppearing.
+                    // NomePareamento is matched back by name once the list is filled.
                     foreach (BluetoothDeviceInfo dispositivo in lista.Where(x => !string.IsNullOrEmpty(x.DeviceName)).ToList())
                         pckImpressora.Items.Add(dispositivo.DeviceName);
+
+                    var configSalva = (await App.Database.GetImpressora())?.FirstOrDefault();
+                    if (configSalva != null)
+                        pckImpressora.SelectedItem = configSalva.NomePareamento;
                 }
             }
             catch (Exception ex)
