@@ -26,8 +26,7 @@ namespace TelsaNo.ViewModel
         }
 
         /// <summary>
-        /// Any completed PUT returns true; an HTTP error status still yields true because only null
-        /// is checked.
+        /// Returns true only when the PUT completes with a success status code.
         /// </summary>
         public async Task<bool> AlterarFormaDePagamentoNuvem(Entregas entrega)
         {
@@ -41,7 +40,7 @@ namespace TelsaNo.ViewModel
 
                 var result = await _cliente.PutAsync(strUri, content);
 
-                if (result != null)
+                if (result != null && result.IsSuccessStatusCode)
                     return true;
 
                 return false;
@@ -167,9 +166,8 @@ namespace TelsaNo.ViewModel
             entrega.Produtos = "";
             foreach (var item in compra.CompraItem)
             {
-                // No separator is added between products, while MontarListaItem splits them on
-                // ','.
-                entrega.Produtos += item.Qtde.ToString() + " " + item.Produto.ToString().TrimEnd();
+                // Products are separated by ',', which is what MontarListaItem splits them on.
+                entrega.Produtos += (entrega.Produtos.Length > 0 ? "," : "") + item.Qtde.ToString() + " " + item.Produto.ToString().TrimEnd();
                 // The unit price is Total/Qtde with '|' after each one. Example: Total 30, Qtde 2
                 // gives "15|". A Qtde of 0 throws DivideByZeroException for decimal.
                 entrega.ValorProduto += (item.Total/item.Qtde).ToString() + "|";
