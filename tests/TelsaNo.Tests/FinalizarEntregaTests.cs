@@ -84,6 +84,31 @@ namespace TelsaNo.Tests
         }
 
         [Fact]
+        public void Finalizar_EntregaRetiradaNoServidor_MostraErroSemAgradecerNemSms()
+        {
+            ModulosFiscais(false);
+            var telefone = LigarNoGps();
+            try
+            {
+                Entrar(telefone);
+                telefone.Executar("tap 0:iconlike.png");
+                telefone.Executar("tap NÃO SE APLICA");
+                telefone.Executar("tap CONTINUAR");
+                lock (Seed.Atual)
+                    Seed.Atual.Entregas.RemoveAll(e => e.Id == 9001);
+
+                var tela = telefone.Executar("tap iconotimo.png");
+                Assert.StartsWith("== PageErro (modal) ==", Tela(tela));
+                Assert.DoesNotContain("agradece", tela);
+                Assert.Empty(Seed.Atual.Sms);
+            }
+            finally
+            {
+                telefone.Encerrar();
+            }
+        }
+
+        [Fact]
         public void Finalizar_SemMarcasDaEmpresa_AbreOChecklistDireto()
         {
             Seed.Atual.MarcasGas.RemoveAll(m => m.Empresa == 1001);

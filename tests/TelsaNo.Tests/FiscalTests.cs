@@ -27,6 +27,8 @@ namespace TelsaNo.Tests
         {
             o.Impressoras = new List<string> { Impressora };
             o.PortaSmtp = ReceptorSmtp.Porta;
+            o.Latitude = -19.92;
+            o.Longitude = -43.94;
         });
 
         string Captura => Path.Combine(Pasta, "impressoras", Impressora + ".bin");

@@ -106,14 +106,14 @@ namespace TelsaNo.Views
 
         private async Task FinalizarEntrega(int _avaliacao)
         {
+            // A tap that arrives while _isBusy is set returns without sending anything.
+            if (_isBusy)
+            {
+                return;
+            }
+
             try
             {
-                // A tap that arrives while _isBusy is set returns without sending anything.
-                if (_isBusy)
-                {
-                    return;
-                }
-
                 _isBusy = true;
 
                 var _util = new Utils.Utils();
@@ -137,7 +137,9 @@ namespace TelsaNo.Views
                     }
                 }
                 catch(Exception)
-                {}
+                {
+                    throw;
+                }
 
                 // Status and rating must be set before serializing, because the JSON is the
                 // request body.
@@ -149,6 +151,7 @@ namespace TelsaNo.Views
                 var _uriPut = Global.Uri + "Entregas/" + _entrega.Id.ToString();
 
                 var _resultadoConfirmacao = await _cliente.PutAsync(_uriPut, contentPost);
+                _resultadoConfirmacao.EnsureSuccessStatusCode();
 
                 if (_resultadoConfirmacao != null)
                 {
