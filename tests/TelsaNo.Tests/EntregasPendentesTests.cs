@@ -137,6 +137,27 @@ namespace TelsaNo.Tests
         }
 
         [Fact]
+        public void Cancelar_EntregaRetiradaNoServidor_MostraErroEFicaNaTela()
+        {
+            var telefone = Ligar();
+            try
+            {
+                Entrar(telefone);
+                telefone.Executar("tap 3:icondislike");
+                telefone.Executar("toggle #7");
+                lock (Seed.Atual)
+                    Seed.Atual.Entregas.RemoveAll(e => e.Id == 9004);
+
+                Assert.StartsWith("== PageErro (modal) ==", Tela(telefone.Executar("tap Confirmar")));
+                Assert.StartsWith("== Cancelar: Cancelar Entrega ==", Tela(telefone.Executar("tap OK")));
+            }
+            finally
+            {
+                telefone.Encerrar();
+            }
+        }
+
+        [Fact]
         public void Produtos_MostraCadaLinhaComQtdeETotal_ComONomeInteiro()
         {
             var telefone = Ligar();

@@ -53,12 +53,12 @@ namespace TelsaNo.Views
 
         private async void Cancelar_Clicked(object sender, EventArgs e)
         {
+            // Blocks a second tap while a request is running, so the same delivery is not sent
+            // twice. The finally block clears the flag.
+            if (_isBusy) return;
+            _isBusy = true;
             try
             {
-                // Blocks a second tap while a request is running, so the same delivery is not sent
-                // twice. The finally block clears the flag.
-                if (_isBusy) return;
-                _isBusy = true;
                 // Zero means no reason is selected, so the request never leaves the device. The
                 // message is shown through the catch block.
                 if (MotivoCancelamento.Equals(0)) throw new ArgumentException("Informe o motivo do cancelamento e tente novamente!");
@@ -71,6 +71,7 @@ namespace TelsaNo.Views
                 var body = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(_entrega), Encoding.UTF8, "application/json");
                 var Resp = Models.Global.Uri + "Entregas/" + _entrega.Id.ToString();
                 var resposta = await _cliente.PutAsync(Resp, body);
+                resposta.EnsureSuccessStatusCode();
 
                 if (resposta != null)
                 {
