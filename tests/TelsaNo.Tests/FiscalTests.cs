@@ -388,6 +388,8 @@ namespace TelsaNo.Tests
 
                 tela = telefone.Executar("tap " + maria + ":icoqrcode.png");
                 Assert.Contains("** opções: O que deseja? [1 - Segunda Via Cupom Fiscal | 2 - Cancelar Cupom Fiscal | 3 - Enviar E-mail | Voltar]", tela);
+                Assert.StartsWith("== EntregaRealizadaView", Tela(telefone.Executar("answer Voltar")));
+                telefone.Executar("tap " + maria + ":icoqrcode.png");
                 long antes = TamanhoCaptura;
                 telefone.Executar("answer 1 - Segunda Via Cupom Fiscal");
                 EsperarImpressao(telefone, antes);

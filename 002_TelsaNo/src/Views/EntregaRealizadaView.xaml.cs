@@ -97,10 +97,10 @@ namespace TelsaNo.Views
                         }
                     }
 
-                    // This call returns null or empty when the sheet is dismissed, which ends the
-                    // handler without opening the fiscal menu.
+                    // This call returns "Voltar" when that button is pressed and null or empty when
+                    // the sheet is dismissed; both end the handler without opening the fiscal menu.
                     string actionSheet = await DisplayActionSheet("O que deseja?", "Voltar", null, listaOpcoes.ToArray());
-                    if (string.IsNullOrEmpty(actionSheet))
+                    if (string.IsNullOrEmpty(actionSheet) || actionSheet == "Voltar")
                     {
                         return;
                     }
