@@ -117,6 +117,29 @@ namespace TelsaNo.Tests
         }
 
         [Fact]
+        public void TrocarFormaPagto_EntregaRetiradaNoServidor_MostraErroEFicaNaTela()
+        {
+            var telefone = Ligar();
+            try
+            {
+                Entrar(telefone);
+                telefone.Executar("tap 0:iconmoney.png");
+                telefone.Executar("type 0:0,00 0");
+                telefone.Executar("type 1:0,00 110,00");
+                lock (Seed.Atual)
+                    Seed.Atual.Entregas.RemoveAll(e => e.Id == 9001);
+
+                var tela = telefone.Executar("tap Confirmar");
+                Assert.Contains("label lblMensagem: Não foi possível salvar a forma de pagamento!", tela);
+                Assert.StartsWith("== FormaPagto: Meio de Pagamento ==", Tela(telefone.Executar("tap OK")));
+            }
+            finally
+            {
+                telefone.Encerrar();
+            }
+        }
+
+        [Fact]
         public void PagamentoPix_FicaPendenteECancela_PagoConfirmaUmaVezMantemAEntregaEImprimeUmRecibo()
         {
             var telefone = Ligar(o => o.Impressoras.Add("Impressora1"));

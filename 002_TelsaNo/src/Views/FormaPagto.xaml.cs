@@ -149,12 +149,13 @@ namespace TelsaNo.Views
 
         private async void btnConfirmar_Clicked(object sender, EventArgs e)
         {
+            // This guard prevents a second tap from starting another save while one is
+            // running.
+            if (_isBusy) return;
+            _isBusy = true;
+
             try
             {
-                // This guard prevents a second tap from starting another save while one is
-                // running.
-                if (_isBusy) return;
-                _isBusy = true;
 
                 // Both sides are formatted with "C2" in the current culture, so amounts must match
                 // to the cent. For example, 10.004 and 10.00 both display as the same text and
@@ -207,10 +208,14 @@ namespace TelsaNo.Views
 
                     var response = await _cliente.PutAsync(Global.Uri + "Entregas/" + _listaEntregas.Id, conteudo);
 
-                    if (response != null)
+                    if (response.IsSuccessStatusCode)
                     {
                         Loading.HideDialog();
                         await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        throw new ArgumentException("Não foi possível salvar a forma de pagamento!\n\nCódigo: " + (int)response.StatusCode);
                     }
                 }
                 else
