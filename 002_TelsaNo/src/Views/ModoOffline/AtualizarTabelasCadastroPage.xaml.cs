@@ -41,6 +41,7 @@ namespace TelsaNo.Views.ModoOffline
         /// </summary>
         async void bntAtualizarTabelas_Clicked(object sender, EventArgs e)
         {
+            bool iniciouAtualizacao = false;
             try
             {
                 var utils = new Utils.Utils();
@@ -56,6 +57,7 @@ namespace TelsaNo.Views.ModoOffline
                 // IsBusy is bound through the inverse converter, so setting it hides the
                 // force-reload checkbox for the duration of the refresh.
                 IsBusy = true;
+                iniciouAtualizacao = true;
 
                 // Default cutoff used when no local config exists or a full reload is forced, so
                 // the server returns every row changed since then.
@@ -218,11 +220,14 @@ namespace TelsaNo.Views.ModoOffline
             }
             finally
             {
-                // Runs on success and failure alike, clearing the busy state and the progress
-                // dialog.
-                lblObs.Text = "--";
-                IsBusy = false;
-                new ViewModel.ServicosViewModel().HideDialog();
+                // Runs on success and failure of a started refresh alike, clearing the busy state
+                // and the progress dialog.
+                if (iniciouAtualizacao)
+                {
+                    lblObs.Text = "--";
+                    IsBusy = false;
+                    new ViewModel.ServicosViewModel().HideDialog();
+                }
             }
         }
     }
