@@ -63,6 +63,7 @@ namespace TelsaNo.Views
 
         private async void tDesativarOffline_Clicked(object sender, EventArgs e)
         {
+            bool bloqueou = false;
             try
             {
                 // Connectivity is checked before the busy guard, so repeated taps while offline
@@ -75,6 +76,7 @@ namespace TelsaNo.Views
                     return;
 
                 IsBusy = true;
+                bloqueou = true;
 
                 // When there is nothing pending, or the seller answers NÃO, offline mode is still
                 // turned off and unsynced sales are left on the device.
@@ -117,8 +119,11 @@ namespace TelsaNo.Views
             }
             finally
             {
-                new ServicosViewModel().HideDialog();
-                IsBusy = false;
+                if (bloqueou)
+                {
+                    new ServicosViewModel().HideDialog();
+                    IsBusy = false;
+                }
             }
         }
 
@@ -136,6 +141,7 @@ namespace TelsaNo.Views
 
         private async void tSincronizarVendas_Clicked(object sender, EventArgs e)
         {
+            bool bloqueou = false;
             try
             {
                 // When _compras is null, the comparison is false, so execution continues past this
@@ -155,6 +161,7 @@ namespace TelsaNo.Views
                     return;
 
                 IsBusy = true;
+                bloqueou = true;
 
                 int cont = 1;
                 // The total is taken before the loop so the dialog shows a fixed denominator, for
@@ -185,8 +192,11 @@ namespace TelsaNo.Views
             }
             finally
             {
-                new ServicosViewModel().HideDialog();
-                IsBusy = false;
+                if (bloqueou)
+                {
+                    new ServicosViewModel().HideDialog();
+                    IsBusy = false;
+                }
             }
         }
 
@@ -217,6 +227,7 @@ namespace TelsaNo.Views
 
         private async void imgExcluir_Tapped(object sender, EventArgs e)
         {
+            bool bloqueou = false;
             try
             {
                 if (e == null)
@@ -226,6 +237,7 @@ namespace TelsaNo.Views
                     return;
 
                 IsBusy = true;
+                bloqueou = true;
 
                 // Tapped supplies TappedEventArgs, and Parameter is the bound CompraModel set by
                 // CommandParameter="{Binding .}".
@@ -276,7 +288,8 @@ namespace TelsaNo.Views
             }
             finally
             {
-                IsBusy = false;
+                if (bloqueou)
+                    IsBusy = false;
 
                 // This runs in finally so the empty-list notice also updates after early returns
                 // and errors.
@@ -286,6 +299,7 @@ namespace TelsaNo.Views
 
         private async void imgEditar_Tapped(object sender, EventArgs e)
         {
+            bool bloqueou = false;
             try
             {
                 if (e == null)
@@ -295,6 +309,7 @@ namespace TelsaNo.Views
                     return;
 
                 IsBusy = true;
+                bloqueou = true;
 
                 var img = (TappedEventArgs)e;
                 CompraModel _cmp = img.Parameter as CompraModel;
@@ -311,7 +326,8 @@ namespace TelsaNo.Views
             }
             finally
             {
-                IsBusy = false;
+                if (bloqueou)
+                    IsBusy = false;
             }
         }
 
@@ -352,6 +368,7 @@ namespace TelsaNo.Views
 
         private async void imgSincronizar_Tapped(object sender, EventArgs e)
         {
+            bool bloqueou = false;
             try
             {
                 if (e == null)
@@ -361,6 +378,7 @@ namespace TelsaNo.Views
                     return;
 
                 IsBusy = true;
+                bloqueou = true;
 
                 var img = (TappedEventArgs)e;
                 CompraModel _cmp = img.Parameter as CompraModel;
@@ -391,8 +409,11 @@ namespace TelsaNo.Views
             }
             finally
             {
-                new ServicosViewModel().HideDialog();
-                IsBusy = false;
+                if (bloqueou)
+                {
+                    new ServicosViewModel().HideDialog();
+                    IsBusy = false;
+                }
             }
         }
 
