@@ -12,10 +12,10 @@ namespace TelsaNo.Droid.Bluetooth
     {
         public async System.Threading.Tasks.Task<bool> RequestBluetoothPermission()
         {
-           // The permission status returned by RequestAsync is discarded, so callers always get
-           // true whether or not the user granted access.
-           await Xamarin.Essentials.Permissions.RequestAsync<TesteImpressao.Droid.BTPermission>();
-            return true;
+           // The permission status returned by RequestAsync is passed on, so callers get
+           // true only when the user granted access.
+           var status = await Xamarin.Essentials.Permissions.RequestAsync<TesteImpressao.Droid.BTPermission>();
+            return status == Xamarin.Essentials.PermissionStatus.Granted;
         }
     }
 }
