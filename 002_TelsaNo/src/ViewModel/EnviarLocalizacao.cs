@@ -33,6 +33,7 @@ namespace TelsaNo.ViewModel
             var request = new GeolocationRequest(GeolocationAccuracy.Best);
             cts = new CancellationTokenSource();
             Location location = null;
+            bool ocupou = false;
 
             try
             {
@@ -43,9 +44,11 @@ namespace TelsaNo.ViewModel
                 if (Global.IdUsuario <= 0) return location;
 
                 // GpsOcupado stops a second call from sending while one is in flight. The finally
-                // block clears it on every exit path, including the early returns below.
+                // block clears it on every exit path once this call took it, including the early
+                // returns below.
                 if (Global.GpsOcupado) return location;
                 Global.GpsOcupado = true;
+                ocupou = true;
 
                 if (location != null)
                 {
@@ -101,7 +104,8 @@ namespace TelsaNo.ViewModel
             }
             finally
             {
-                Global.GpsOcupado = false;
+                if (ocupou)
+                    Global.GpsOcupado = false;
             }
 
             return location;

@@ -236,11 +236,11 @@ namespace TelsaNo.Views
         /// </summary>
         private async void CarregarDados()
         {
+            if (_isBusy)
+                return;
+
             try
             {
-                if (_isBusy)
-                    return;
-
                 _isBusy = true;
 
                 if (!new Utils.Utils().IsConected())
@@ -507,10 +507,11 @@ namespace TelsaNo.Views
         /// </summary>
         private async void TapGestureRecognizerIniciar_Tapped(object sender, EventArgs e)
         {
+            if (_isBusy)
+                return;
+
             try
             {
-                if (_isBusy)
-                    return;
                 _isBusy = true;
 
                 Loading.ShowDialog("Aguarde");
@@ -557,11 +558,11 @@ namespace TelsaNo.Views
         /// </summary>
         private async void tLogoff_Clicked(object sender, EventArgs e)
         {
+            if (_isBusy)
+                return;
+
             try
             {
-                if (_isBusy)
-                    return;
-
                 Global.InformacoesFiscaisChecadas = false;
                 Global.UsuarioHabilitadoFiscal = false;
 

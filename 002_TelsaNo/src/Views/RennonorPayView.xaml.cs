@@ -28,12 +28,12 @@ namespace TelsaNo.Views
 
         private async void btPicPay_Clicked(object sender, EventArgs e)
         {
+            // Proteção contra múltiplos cliques
+            if (IsBusy)
+                return;
+
             try
             {
-                // Proteção contra múltiplos cliques
-                if (IsBusy)
-                    return;
-
                 // The page's IsBusy flag blocks a second tap from creating a duplicate order while
                 // the gateway call is in flight.
                 IsBusy = true;
@@ -66,12 +66,12 @@ namespace TelsaNo.Views
 
         private async void btAme_Clicked(object sender, EventArgs e)
         {
+            // Proteção contra múltiplos cliques
+            if (IsBusy)
+                return;
+
             try
             {
-                // Proteção contra múltiplos cliques
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
 
@@ -99,12 +99,12 @@ namespace TelsaNo.Views
         
         private async void btMercadoPago_Clicked(object sender, EventArgs e)
         {
+            // Proteção contra múltiplos cliques
+            if (IsBusy)
+                return;
+
             try
             {
-                // Proteção contra múltiplos cliques
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 // Preparar o pedido
@@ -131,12 +131,12 @@ namespace TelsaNo.Views
         
         private async void btPix_Clicked(object sender, EventArgs e)
         {
+            // Proteção contra múltiplos cliques
+            if (IsBusy)
+                return;
+
             try
             {
-                // Proteção contra múltiplos cliques
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 // Preparar o pedido

@@ -80,14 +80,15 @@ namespace TelsaNo.NFCe.View
 
         private async void btConfirmar_Clicked(object sender, EventArgs e)
         {
+            // Blocks a second tap while the awaited work below is still running. The finally
+            // block always clears the flag, even on early returns.
+            if (_isBusy)
+            {
+                return;
+            }
+
             try
             {
-                // Blocks a second tap while the awaited work below is still running. The finally
-                // block always clears the flag, even on early returns.
-                if (_isBusy)
-                {
-                    return;
-                }
                 _isBusy = true;
 
                 //verificar conexcao com net
