@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Android.Runtime.ResourcePackageNameAttribute("TelsaNo.Droid")]
 namespace TelsaNo.Droid {
 	
 	
@@ -11,6 +12,19 @@ namespace TelsaNo.Droid {
 		
 		static Resource() {
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+		
+		private Resource() {
+		}
+		
+		public partial class Style {
+			
+			static Style() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style() {
+			}
 		}
 	}
 }
