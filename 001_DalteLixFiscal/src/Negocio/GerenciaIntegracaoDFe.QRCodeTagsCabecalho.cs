@@ -133,8 +133,8 @@ namespace DalteLix.Fiscal.Negocio
                 string tipoDeAmbiente = nfe.infNFe.ide.tpAmb.ToString();
                 // #cIdToken
                 string idToken = ConversoesU.ParaInt(Configuracoes.IdToken).ToString();
-                // #csc
-                string csc = string.Empty;
+                // #cHashQRCode
+                string hashQrCode = string.Empty;
                 string concatenacaoToken = string.Empty;
 
                 // In contingency the payload must carry the signature digest, so the document is
@@ -160,21 +160,14 @@ namespace DalteLix.Fiscal.Negocio
                     //IMPORTANTE: Essa parte é obrigatório quando a operação de contingência infNFe.ide.tpEmis = 9
                     signature = nfe.Signature.SignedInfo.Reference.DigestValue;
 
-                    // Despite its name, tipoDeEmissao holds the two-digit day of the issue date,
-                    // for example day 5 becomes "05".
-                    var tipoDeEmissao = nfe.infNFe.ide.dhEmi.Day.ToString("D2");
-                    var totalNota = FuncoesApoioU.FormatoDecimalString(nfe.infNFe.total.ICMSTot.vNF);
-                    var digestValue = BitConverter.ToString(Encoding.ASCII.GetBytes(signature)).Replace("-", string.Empty).ToLower();
-
-
-                    // #diaEmissao (dd) - Dia da emissão
-                    var diaEmissao = tipoDeEmissao;
+                    // #diaEmissao (dd) - Dia da emissão, for example day 5 becomes "05".
+                    var diaEmissao = nfe.infNFe.ide.dhEmi.Day.ToString("D2");
 
                     // #vNF - Valor total da nota
-                    var valorTotalNota = totalNota;
+                    var valorTotalNota = FuncoesApoioU.FormatoDecimalString(nfe.infNFe.total.ICMSTot.vNF);
 
                     // #digVal
-                    var digVal = digestValue;
+                    var digVal = BitConverter.ToString(Encoding.ASCII.GetBytes(signature)).Replace("-", string.Empty).ToLower();
 
                     // #chNFe|#nVersao|#tpAmb|#DDD|#vNF|#digVal|#cIdToken
                     concatenacaoToken = chaveDeAcesso + "|" + versaoQrCode + "|" + tipoDeAmbiente + "|" + diaEmissao + "|" + valorTotalNota + "|" + digVal + "|" + idToken;
@@ -187,15 +180,14 @@ namespace DalteLix.Fiscal.Negocio
                     concatenacaoToken = chaveDeAcesso + "|" + versaoQrCode + "|" + tipoDeAmbiente + "|" + idToken;
                 }
 
-                // The csc variable ends up holding the hex SHA-1 of the token followed by the
-                // configured Csc, not the Csc itself. For example, the hash of "KEY|2|1|1" + Csc
-                // becomes the last field of the payload.
-                csc = CriptografiaU.CriarHexSha1(concatenacaoToken + Configuracoes.Csc);
+                // The hash is the hex SHA-1 of the token followed by the configured Csc. For
+                // example, the hash of "KEY|2|1|1" + Csc becomes the last field of the payload.
+                hashQrCode = CriptografiaU.CriarHexSha1(concatenacaoToken + Configuracoes.Csc);
 
                 // Every "?" is removed from the base URL before "?p=" is appended, so a URL that
                 // already had a query marker still ends up with exactly one. CDATA keeps the
                 // pipe-separated payload as literal text inside the tag.
-                qrCode = "<![CDATA[" + urlDoQrCode.Replace("?", string.Empty) + "?p=" + concatenacaoToken + "|" + csc + "]]>";
+                qrCode = "<![CDATA[" + urlDoQrCode.Replace("?", string.Empty) + "?p=" + concatenacaoToken + "|" + hashQrCode + "]]>";
                 urlChave = urlConsultaNFChave;
 
                 // Any earlier infNFeSupl is replaced, and the cached XML for it is rebuilt just
