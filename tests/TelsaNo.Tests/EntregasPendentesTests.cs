@@ -12,8 +12,7 @@ namespace TelsaNo.Tests
 {
     /// <summary>
     /// The PENDENTE tab and its row and toolbar actions: the list and its refresh, viewed/delivering, cancel,
-    /// products, call, maps, location reporting, the courier summary, app update and privacy policy
-    /// (J4, J5, J6, J14, J15, J16, J18, J13, J20).
+    /// products, call, maps, location reporting, the courier summary, app update and privacy policy.
     /// </summary>
     public class EntregasPendentesTests : AmbienteTelefone
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace TelsaNo.Tests
 {
     /// <summary>
-    /// Finishing a delivery (J7): like icon, gas brand, checklist dates, [fiscal menu], rating; the server's delivery
+    /// Finishing a delivery: like icon, gas brand, checklist dates, [fiscal menu], rating; the server's delivery
     /// is finished with what the courier entered and each of the customer's numbers gets the SMS.
     /// </summary>
     public class FinalizarEntregaTests : AmbienteTelefone

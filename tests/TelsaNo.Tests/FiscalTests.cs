@@ -16,7 +16,7 @@ using Xunit;
 namespace TelsaNo.Tests
 {
     /// <summary>
-    /// The fiscal jobs from the phone (J10, J11, J12): fiscal setup, NFC-e and NF-e at delivery, boleto, promissory
+    /// The fiscal jobs from the phone: fiscal setup, NFC-e and NF-e at delivery, boleto, promissory
     /// note and the completed deliveries' QR menu, against the stand-in servers and the capture printer.
     /// </summary>
     public class FiscalTests : AmbienteTelefone

@@ -16,7 +16,7 @@ namespace TelsaNo.Tests
 {
     /// <summary>
     /// The start: the phone launches MainActivity, the courier logs in and sees the pending deliveries from
-    /// the server; the next start opens them straight away with the saved login (J1, J4, J2).
+    /// the server; the next start opens them straight away with the saved login.
     /// </summary>
     public class InicioTests : AmbienteTelefone
     {

@@ -13,8 +13,8 @@ using Xunit;
 namespace TelsaNo.Tests
 {
     /// <summary>
-    /// Changing a delivery's payment method (J8, Tradicional tab) and taking a digital payment through the Shipay
-    /// stand-in (J9, Digital tab): what the courier sees and what the server and Shipay receive.
+    /// Changing a delivery's payment method (Tradicional tab) and taking a digital payment through the Shipay
+    /// stand-in (Digital tab): what the courier sees and what the server and Shipay receive.
     /// </summary>
     public class PagamentoTests : AmbienteTelefone
     {

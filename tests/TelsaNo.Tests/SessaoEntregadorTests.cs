@@ -7,7 +7,7 @@ namespace TelsaNo.Tests
 {
     /// <summary>
     /// The courier's session from the PENDENTE toolbar: log out and log in again, my data, and the vehicle
-    /// plate (J3, J19, J17).
+    /// plate.
     /// </summary>
     public class SessaoEntregadorTests : AmbienteTelefone
     {

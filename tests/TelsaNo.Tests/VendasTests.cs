@@ -12,8 +12,8 @@ using Xunit;
 namespace TelsaNo.Tests
 {
     /// <summary>
-    /// Sales: the external sale online (J21), offline sales mode on and off (J22, J26), the offline tables
-    /// (J25), offline sales kept on the phone (J23) and their sync (J24): what the courier sees, what the
+    /// Sales: the external sale online, offline sales mode on and off, the offline tables, offline sales
+    /// kept on the phone and their sync: what the courier sees, what the
     /// server holds and what the phone's SQLite holds.
     /// </summary>
     public class VendasTests : AmbienteTelefone
