@@ -518,11 +518,11 @@ namespace TelsaNo.Views
 
                 Entregas entregas = RetonarItemLista(e);
 
-                int xtemp = 1;
+                int novoStatus = 1;
 
                 if (entregas.Status != 4)
                 {
-                    xtemp = 4;
+                    novoStatus = 4;
                 }
 
                 if (!new Utils.Utils().IsConected())
@@ -530,9 +530,9 @@ namespace TelsaNo.Views
                     throw new ArgumentException("Verifique sua Conexão com a Internet!");
                 }
 
-                if (await new EntregasViewModel().AlterarStatus(entregas.Id, xtemp))
+                if (await new EntregasViewModel().AlterarStatus(entregas.Id, novoStatus))
                 {
-                    Result.FirstOrDefault(x => x.Id.Equals(entregas.Id)).Status = xtemp;
+                    Result.FirstOrDefault(x => x.Id.Equals(entregas.Id)).Status = novoStatus;
 
                     lvEntregas.ItemsSource = Result.Where(x => x.Status != 2 && x.Status != 3).OrderBy(x => x.Id).ToList();
                 }

@@ -34,8 +34,8 @@ namespace TelsaNo.NFCe.Service
                 using (HttpClient _cliente = new HttpClient())
                 {
                     string url = Global.Uri + "dadosfiscais";
-                    StringContent x = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(dadosfiscais), Encoding.UTF8, "application/json");
-                    var retorno = await _cliente.PostAsync(url, x);
+                    StringContent conteudo = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(dadosfiscais), Encoding.UTF8, "application/json");
+                    var retorno = await _cliente.PostAsync(url, conteudo);
                     return retorno.IsSuccessStatusCode;
                 }
             }
