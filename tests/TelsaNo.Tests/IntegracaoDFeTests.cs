@@ -66,7 +66,7 @@ namespace TelsaNo.Tests
         }
 
         // The OBJ steps of NFCeService.EmitirNFe for one cash sale without an identified customer.
-        static void Preencher(GerenciaIntegracaoDFe docDFe, int serie, long nNF, int tpEmis = 1, DateTime? dhCont = null, string xJust = null)
+        static void Preencher(GerenciaIntegracaoDFe docDFe, int serie, long nNF, int tpEmis = 1, DateTime? dhCont = null, string xJust = null, string infCpl = "Pedido: 555")
         {
             docDFe.OBJ01_IniciarDadosDaEmpresa("GAS EXEMPLO LTDA", "0620001230045", 1, "RUA A", "100", "CENTRO", 3106200, "BELO HORIZONTE", "MG", "30110000", "GAS EXEMPLO LTDA", "", "31999990000");
             docDFe.OBJ02_IniciarDadosNFe(31, "Venda", serie, nNF, DateTime.Now, null, 3106200, 1, 1, 1, tpEmis, 0, 1, 5, dhCont, xJust);
@@ -77,7 +77,7 @@ namespace TelsaNo.Tests
             docDFe.OBJ11_ICMSTot(0, 0, 0, 0, 0, 0, 0, 0, 110m, 0, 0, 0, 0, 0, 0, 0, 0, 0, 110m, 0, null, null, null, 0, 0, 0, 0, 0, 0);
             docDFe.OBJ12_Transporta(9, "", "", "", "", "", "", "");
             docDFe.OBJ19_Pag(0, "01", 110m, 0, null, null, null, "");
-            docDFe.OBJ20_InfAdic("", "Pedido: 555");
+            docDFe.OBJ20_InfAdic("", infCpl);
             docDFe.OBJ23_2_NOVO_UrlQRCode();
             Assert.Equal("1", docDFe.RetornoM.Codigo);
         }
@@ -92,6 +92,45 @@ namespace TelsaNo.Tests
         }
 
         static RetEvento Evento(GerenciaIntegracaoDFe docDFe) => docDFe.RetornoM.MensagemItem.Documentos[0].Documento.RetEvento;
+
+        [Fact]
+        public async Task EComercialNoTexto_AutorizadoComOTextoInteiro()
+        {
+            GerenciaIntegracaoDFe docDFe = StartObj();
+            Preencher(docDFe, 9, 1, infCpl: "Pedido: 555 & 556");
+            await docDFe.FNC01_EmitirAsync();
+
+            Assert.True(docDFe.RetornoM.Codigo == "1", docDFe.RetornoM.Descricao);
+            Assert.Equal("100", Evento(docDFe).Situacao.SitCodigo);
+            Assert.Contains("<infCpl>Pedido: 555 &amp; 556</infCpl>", new System.Net.Http.HttpClient().GetStringAsync(Evento(docDFe).DocXMLDownload).Result);
+        }
+
+        [Fact]
+        public void MontarXml_IssqnSemMunicipioNemPais_TransportadoraDaUltimaChamada()
+        {
+            GerenciaIntegracaoDFe docDFe = StartObj();
+            Preencher(docDFe, 9, 2);
+            docDFe.OBJ08_ISSQN(110m, 2m, 2.2m, 3106200, "14.01", 1, "1401", "", 2);
+            docDFe.OBJ12_Transporta(0, "11222333000181", "", "TRANSPORTES A", "", "", "", "MG");
+            docDFe.OBJ12_Transporta(0, "45997418000153", "", "TRANSPORTES B", "", "", "", "MG");
+
+            string xml = docDFe.TAG26_RetornarDadosXml();
+            Assert.Contains("<cServico>1401</cServico><cPais>1058</cPais><nProcesso>", xml);
+            Assert.Contains("<transporta><CNPJ>45997418000153</CNPJ><xNome>TRANSPORTES B</xNome><UF>MG</UF></transporta>", xml);
+        }
+
+        [Fact]
+        public void NotaCarregadaDoXml_IniciarDadosDeNovoMantemAChaveDoXml()
+        {
+            GerenciaIntegracaoDFe offline = StartObj();
+            Preencher(offline, 7, 42, 9, DateTime.Now.AddMinutes(-5), "Sem conexao com a internet");
+
+            GerenciaIntegracaoDFe docDFe = new GerenciaIntegracaoDFe(offline.TAG26_RetornarDadosXml(), Config());
+            docDFe.OBJ02_IniciarDadosNFe(31, "Venda", 7, 42, DateTime.Now, null, 3106200);
+
+            Assert.Equal("1", docDFe.RetornoM.Codigo);
+            Assert.Equal((offline.nfe.infNFe.Id, offline.nfe.infNFe.ide.cDV, 9), (docDFe.nfe.infNFe.Id, docDFe.nfe.infNFe.ide.cDV, docDFe.nfe.infNFe.ide.tpEmis));
+        }
 
         [Fact]
         public async Task ChaveDeAcessoErrada_Codigo173ENadaGuardado()

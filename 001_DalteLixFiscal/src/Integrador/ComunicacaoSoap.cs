@@ -134,8 +134,9 @@ namespace DalteLix.Fiscal.Integrador
             // text containing it verbatim and whitespace between tags is normally kept.
             xml = xml.Replace("(?ism)(?<=>)[^a-z|0-9]*(?=<)", "");
             string xmlSoap = xml;
-            // The document travels as escaped text inside inv:Documento; "&" is not escaped, so
-            // one in the document reaches the envelope as is.
+            // The document travels as escaped text inside inv:Documento; "&" goes first, so the
+            // entities written below are not escaped twice.
+            xmlSoap = xmlSoap.Replace("&", "&amp;");
             xmlSoap = xmlSoap.Replace("<", "&lt;");
             xmlSoap = xmlSoap.Replace(">", "&gt;");
             xmlSoap = xmlSoap.Replace("\"", "&quot;");

@@ -29,7 +29,7 @@ namespace DalteLix.Fiscal.Negocio
             //Construção padrão do XML
             Controle.DadosTransp = "<transp><modFrete>" + nfe.infNFe.transp.modFrete.ToString() + "</modFrete>";
             //Dados do Transportador
-            if (tag == "transporta" && string.IsNullOrEmpty(Controle.DadosTransporta))
+            if (tag == "transporta")
             {
                 //Construção padrão do XML
                 if (nfe.infNFe.transp.transporta != null)
@@ -57,7 +57,7 @@ namespace DalteLix.Fiscal.Negocio
                 }
             }
             // DadosTransporta is appended whether or not this call built it, so a carrier built by
-            // an earlier call with tag "transporta" is carried into every later transport block.
+            // the last call with tag "transporta" is carried into every later transport block.
             Controle.DadosTransp += Controle.DadosTransporta;
             //Dados da CTe ou MDFe
             if (tag == "retTransp")

@@ -509,9 +509,9 @@ namespace DalteLix.Fiscal.Negocio
 
                 int procEmi = 0;
 
-                // The key is always computed from the arguments passed in, even when a
-                // 44-character key was already loaded; the loaded key only overrides ide fields
-                // below, while Controle.Chave and Cdv keep the freshly computed values.
+                // The key is computed from the arguments passed in; a 44-character key that was
+                // already loaded is put back below, together with the ide fields it overrides.
+                string chaveCarregada = this.Controle.Chave;
                 DadosChaveFiscal chave = ChaveFiscalU.ObterChave(cUF, dhEmi, this.nfe.infNFe.emit.CNPJ, mod, serie, nNF, tpEmis, ConversoesU.ParaInt(cNF));
                 this.Controle.Chave = chave.Chave;
                 this.Controle.Cdv = chave.DigitoVerificador;
@@ -536,6 +536,8 @@ namespace DalteLix.Fiscal.Negocio
                     nNF = chaveNFe.nNF;
                     tpEmis = chaveNFe.tpEmis;
                     cNF = chaveNFe.cNF;
+                    this.Controle.Chave = chaveCarregada;
+                    this.Controle.Cdv = chaveNFe.cDV;
                 }
 
                 // The Id prefix comes from ConversoesU.ParaDoc with the fixed value 55, whatever
