@@ -44,6 +44,18 @@ namespace TelsaNo.Tests
         }
 
         [Fact]
+        public async Task DanfeNFeQueNaoPodeSerImpressa_FalhaEmVezDeDarComoImpressa()
+        {
+            await GerenciaImpressao.ConectarAsync(Impressora, EnumeradoresU.Impressora.Bluetooth);
+            var docDFe = new DalteLix.Fiscal.Negocio.GerenciaIntegracaoDFe(EnumeradoresU.TipoAmbiente.Homologacao, "0", "11222333000181", "PK", "CK", "000001", "CSC");
+            docDFe.nfe.infNFe.ide.mod = 55;
+
+            var erro = await Assert.ThrowsAsync<Exception>(() => ImpressaoEscPos.ImprimirDanfeAsync(docDFe));
+
+            Assert.Equal("Não foi identificado o tipo de comunicação com a receita", erro.Message);
+        }
+
+        [Fact]
         public async Task ConectarImpressoraNaoPareada_Falha()
         {
             await Assert.ThrowsAnyAsync<Exception>(() => GerenciaImpressao.ConectarAsync("IMPRESSORA DESCONHECIDA", EnumeradoresU.Impressora.Bluetooth));

@@ -86,7 +86,7 @@ namespace DalteLix.Fiscal.Negocio.Impressao.EscPos
             }
             catch (Exception erro)
             {
-                Console.WriteLine("Erro: " + erro.ToString());
+                throw erro;
             }
         }
         private static async Task ImprimirReciboNFe()
@@ -1456,6 +1456,27 @@ namespace DalteLix.Fiscal.Negocio.Impressao.EscPos
                                 case "13":
                                     formaPag = "Vale Combustivel";
                                     break;
+                                case "14":
+                                    formaPag = "Duplicata Mercantil";
+                                    break;
+                                case "15":
+                                    formaPag = "Boleto Bancario";
+                                    break;
+                                case "16":
+                                    formaPag = "Deposito Bancario";
+                                    break;
+                                case "17":
+                                    formaPag = "Pagamento Instantaneo (PIX)";
+                                    break;
+                                case "18":
+                                    formaPag = "Transferencia bancaria, Carteira Digital";
+                                    break;
+                                case "19":
+                                    formaPag = "Programa de fidelidade, Cashback, Credito Virtual";
+                                    break;
+                                case "90":
+                                    formaPag = "Sem pagamento";
+                                    break;
                                 case "99":
                                     formaPag = "Outros";
                                     break;
@@ -1815,7 +1836,7 @@ namespace DalteLix.Fiscal.Negocio.Impressao.EscPos
                 await Escrever($"{cidade}/{uf}");
                 await Quebra(1);
                 await Esquerda();
-                await Escrever($"{DateTime.Now.Date.Day} de {vencimento.ToString("MMMM")} de {vencimento.Year}.");
+                await Escrever($"{vencimento.Day} de {vencimento.ToString("MMMM")} de {vencimento.Year}.");
                 await Quebra(4);
                 await Centralizar();
                 await Escrever("__________________________________________");
