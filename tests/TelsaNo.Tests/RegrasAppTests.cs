@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using TelsaNo.Utils;
 using TelsaNo.Utils.Behavior;
 using Xamarin.Forms;
@@ -83,6 +84,19 @@ namespace TelsaNo.Tests
                 entry.Text += tecla;
 
             Assert.Equal("39400-000", entry.Text);
+        }
+
+        [Fact]
+        public void SaveProduto_SubstituiOProdutoSoNaMesmaEmpresa()
+        {
+            string arquivo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "telsano-produtos-" + Guid.NewGuid().ToString("N") + ".db3");
+            var banco = new NFCe.DAL.DataBase(arquivo);
+
+            banco.SaveProduto(new NFCe.Model.ProdutoModel { Empresa = 1001, Produto = "P13", PrecoApp = 110 }).Wait();
+            banco.SaveProduto(new NFCe.Model.ProdutoModel { Empresa = 1002, Produto = "P13", PrecoApp = 115 }).Wait();
+            banco.SaveProduto(new NFCe.Model.ProdutoModel { Empresa = 1001, Produto = "P13", PrecoApp = 112 }).Wait();
+
+            Assert.Equal(new[] { (1002, 115.0), (1001, 112.0) }, banco.GetProdutos().Result.Select(p => (p.Empresa, p.PrecoApp)));
         }
 
         [Theory]

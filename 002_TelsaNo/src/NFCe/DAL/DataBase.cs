@@ -117,9 +117,8 @@ namespace TelsaNo.NFCe.DAL
 
         public Task<int> SaveProduto(ProdutoModel prod)
         {
-            // Rows are replaced by product name only, not by Empresa, so saving a product removes
-            // rows with the same name from every company.
-            _database.ExecuteAsync("Delete from 'ProdutoModel' where produto=?;", prod.Produto).Wait();
+            // Rows are replaced by product name within the product's company.
+            _database.ExecuteAsync("Delete from 'ProdutoModel' where produto=? and Empresa=?;", prod.Produto, prod.Empresa).Wait();
             return _database.InsertAsync(prod);
         }
 
@@ -159,15 +158,14 @@ namespace TelsaNo.NFCe.DAL
 
         /// <summary>
         /// Each item takes the receipt's Chave before it is written, which links the items to their
-        /// receipt. The inserts are not awaited, so the returned 1 says nothing about whether they
-        /// were written.
+        /// receipt. Each insert is waited for, so a failed one throws instead of returning 1.
         /// </summary>
         public Task<int> SaveItens(CupomModel cupom)
         {
             foreach (var item in cupom.Itens)
             {
                 item.Chave = cupom.Chave;
-                _database.InsertAsync(item);
+                _database.InsertAsync(item).Wait();
             }
             return Task.FromResult(1);
         }
