@@ -84,8 +84,13 @@ namespace TelsaNo.Tests
                 Assert.Equal("MULTIPLAS FORMAS", entrega.FormaPagto);
                 Assert.Equal(new Dictionary<string, decimal> { ["DINHEIRO"] = 100m, ["PIX"] = 135m }, Divisao(entrega.MeioPagamento));
 
+                // A split whose amounts are whole numbers in the JSON.
+                NoServidor(9006).MeioPagamento = "[{\"Descricao\":\"DINHEIRO\",\"Valor\":100},{\"Descricao\":\"PIX\",\"Valor\":40}]";
                 tela = telefone.Executar("pull");
                 Assert.Contains("[1] label: MULTIPLAS FORMAS", tela);
+                tela = telefone.Executar("tap 4:iconmoney.png");
+                Assert.Contains("[0] entry [0,00]: 100,00", tela);
+                Assert.Contains("[3] entry [0,00]: 40,00", tela);
             }
             finally
             {

@@ -13,16 +13,9 @@ namespace TelsaNo.Models
         public string Descricao { get; set; }
         public decimal Valor { get => _valor;
             set {
-                // A value whose text has no decimal separator is treated as cents. Example: 1250
-                // becomes 12.50, while 12.5 is kept as is.
-                if (value.ToString().Contains(",") || value.ToString().Contains("."))
-                {
-                    _valor = value;
-                }
-                else
-                {
-                    _valor = value/(decimal)100;
-                }
+                // The amount is kept as given; typed cents are turned into it by
+                // NumberToDecimalConverter.
+                _valor = value;
                     OnPropertyChanged("Valor");
             }
         }

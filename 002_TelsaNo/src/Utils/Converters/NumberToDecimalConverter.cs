@@ -7,7 +7,7 @@ namespace TelsaNo.Utils.Converters
 {
     /// <summary>
     /// Shows an amount as "12,50" and reads the typed text back as its digits, a whole number of
-    /// cents (1250), which MeioPagtoValores.Valor turns into 12.50.
+    /// cents (1250), turned into the amount (12.50).
     /// </summary>
     public class NumberToDecimalConverter : IValueConverter
     {
@@ -19,7 +19,7 @@ namespace TelsaNo.Utils.Converters
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var digitos = new string((value as string ?? "").Where(char.IsDigit).ToArray());
-            return string.IsNullOrEmpty(digitos) ? 0m : decimal.Parse(digitos, CultureInfo.InvariantCulture);
+            return string.IsNullOrEmpty(digitos) ? 0m : decimal.Parse(digitos, CultureInfo.InvariantCulture) / 100;
         }
     }
 }
