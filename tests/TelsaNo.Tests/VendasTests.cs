@@ -139,6 +139,46 @@ namespace TelsaNo.Tests
         }
 
         [Fact]
+        public void VendaExterna_SemConexaoAoBuscarOsPrecosDoCliente_MostraOErroSemPreencherOCliente()
+        {
+            var telefone = Ligar();
+            try
+            {
+                Entrar(telefone);
+                telefone.Executar("tap Novo Pedido");
+                telefone.Executar("tap imgPesquisar");
+                telefone.Executar("type sbPesquisar MARIA");
+                telefone.Executar("tap sbPesquisar");
+                Xamarin.Essentials.Aparelho.SemInternet = true;
+
+                var tela = telefone.Executar("select 0");
+                Assert.StartsWith("== PageErro (modal) ==", Tela(tela));
+                Assert.Contains("label lblMensagem: Verifique sua conexão com a internet!", tela);
+            }
+            finally
+            {
+                Xamarin.Essentials.Aparelho.SemInternet = false;
+                telefone.Encerrar();
+            }
+        }
+
+        [Fact]
+        public void ClientesAlteradosDesde_DaEmpresaEDataPedidas()
+        {
+            var telefone = Ligar();
+            try
+            {
+                var clientesVM = new TelsaNo.ViewModel.ClientesVM();
+                Assert.Equal(Seed.Atual.Clientes[1001].Count, clientesVM.DownloadClientePorDataAtualizacao(1001, "20000101T000000").Result.Count);
+                Assert.Empty(clientesVM.PesquisarClientePorDataAtualizacao(1001, DateTime.Now.AddDays(1).ToString("yyyyMMdd'T'HHmmss")).Result);
+            }
+            finally
+            {
+                telefone.Encerrar();
+            }
+        }
+
+        [Fact]
         public void VendaExterna_CamposObrigatoriosEmOrdem_CepEMapaPreenchemOEndereco_NovoClienteNoServidor()
         {
             var telefone = Ligar(o => { o.Latitude = -19.93; o.Longitude = -43.93; o.Cep = "30130009"; });

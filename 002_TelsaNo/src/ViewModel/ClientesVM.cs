@@ -60,9 +60,8 @@ namespace TelsaNo.ViewModel
             }
         }
         /// <summary>
-        /// Unlike the client search, every failure is swallowed here: the caller gets an empty list
-        /// (or whatever was assigned before the error), so "no prices" and "request failed" look
-        /// the same.
+        /// Like the client search, failures are passed on to the caller, so "no prices" and
+        /// "request failed" do not look the same.
         /// </summary>
         public async Task<List<ClientesPreco>> PesquisarPrecosCliente(int empresa, int CodCliente, bool pesquisaOffline = false)
         {
@@ -93,9 +92,7 @@ namespace TelsaNo.ViewModel
             }
             catch (Exception)
             {
-                // This also swallows the no-connection ArgumentException, so the message thrown
-                // above never reaches the caller.
-                return precos;
+                throw;
             }
             finally
             {
@@ -134,8 +131,8 @@ namespace TelsaNo.ViewModel
             }
         }
         /// <summary>
-        /// The parameters are not used in the request below; the URI is fixed, so every call
-        /// fetches the same data.
+        /// The customer file of the company changed since dataHora (yyyyMMddTHHmmss); the file is
+        /// whole, so skip and take are not sent.
         /// </summary>
         public async Task<List<ClientesModel>> PesquisarClientePorDataAtualizacao(int empresa, string dataHora, int skip = 0, int take = 500)
         {
@@ -148,7 +145,7 @@ namespace TelsaNo.ViewModel
 
                 using (HttpClient _cliente = new HttpClient())
                 {
-                    string strUri = "http://192.168.100.183:50603/Download/cliente/arquivo/json?empresa=1439&data=20010525T235959";
+                    string strUri = string.Format(Global.UriMobileApi + "Download/cliente/arquivo/json?empresa={0}&data={1}", empresa, dataHora);
                     listaDownload = (JsonConvert.DeserializeObject<List<ClientesModel>>(await _cliente.GetStringAsync(strUri)));
                 }
 
@@ -162,8 +159,7 @@ namespace TelsaNo.ViewModel
         }
 
         /// <summary>
-        /// Same shape as the method above: empresa and dataHora are ignored and the fixed URI
-        /// decides the result. Errors are rethrown.
+        /// Same request as the method above. Errors are rethrown.
         /// </summary>
         public async Task<List<ClientesModel>> DownloadClientePorDataAtualizacao(int empresa, string dataHora)
         {
@@ -176,7 +172,7 @@ namespace TelsaNo.ViewModel
 
                 using (HttpClient _cliente = new HttpClient())
                 {
-                    string strUri = "http://192.168.100.142:3000/Download/cliente/arquivo/json?empresa=1439&data=20010525T235959";
+                    string strUri = string.Format(Global.UriMobileApi + "Download/cliente/arquivo/json?empresa={0}&data={1}", empresa, dataHora);
                     listaDownload = (JsonConvert.DeserializeObject<List<ClientesModel>>(await _cliente.GetStringAsync(strUri)));
                 }
 

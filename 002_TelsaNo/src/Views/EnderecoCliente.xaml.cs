@@ -26,12 +26,12 @@ namespace TelsaNo.Views
 
         private async void BntContinuar_Clicked(object sender, EventArgs e)
         {
+            // Guards against double taps starting two orders. The finally block releases the flag
+            // of the tap that took it, even after a validation error.
+            if (_isBusy) return;
+
             try
             {
-                // Guards against double taps starting two orders. The finally block always
-                // releases the flag, even after a validation error.
-                if (_isBusy) return;
-
                 _isBusy = true;
 
                 // Each missing required field throws. The catch below turns the message into the
@@ -426,6 +426,7 @@ namespace TelsaNo.Views
                     }
 
                     this._pesquisouCliente = false;
+                    _isBusy = false;
 
                 });
 
@@ -437,7 +438,7 @@ namespace TelsaNo.Views
             finally
             {
                 // Runs as soon as the subscription is registered, not after the message is
-                // handled. The handler keeps _isBusy set afterwards.
+                // handled. The handler clears _isBusy again once the fields are filled.
                 _isBusy = false;
             }
             
