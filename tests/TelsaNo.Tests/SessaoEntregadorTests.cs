@@ -20,6 +20,7 @@ namespace TelsaNo.Tests
             try
             {
                 Entrar(telefone);
+                Assert.DoesNotContain("\"Senha\"", System.IO.File.ReadAllText(System.IO.Path.Combine(Pasta, "PropertyStore.forms")));
                 Assert.Equal("Aparelho stand-in", Usuario(501).Modelo);
                 Assert.False(Usuario(501).OffLine);
 

@@ -12,6 +12,10 @@ namespace TelsaNo.Models
         public string TipoEmpresa { get; set; }
         public bool OffLine { get; set; }
         public int IdUsuario { get; set; }
+        /// <summary>
+        /// Kept out of the saved JSON; the login's password goes to SecureStorage.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
         public string Senha { get; set; }
         public bool Logado { get; set; }
         public string Mensagem { get; set; }

@@ -51,7 +51,7 @@ namespace TelsaNo.Views {
 
                 vUsuario.Text = "Olá " + loginsalvo.NomeUsuario.ToUpper ();
                 vCodigo.Text = loginsalvo.CodEmpresa.ToString ("D4") + loginsalvo.CodUsuario.ToString ("D3");
-                vSenha.Text = loginsalvo.Senha;
+                vSenha.Text = await Xamarin.Essentials.SecureStorage.GetAsync ("xSenha");
 
                 SalvarDados.IsToggled = true;
 
@@ -105,6 +105,7 @@ namespace TelsaNo.Views {
                         Global.NomeEmpresa = Result.NomeEmpresa;
                         Global.NomeUsuario = Result.Nome;
                         Global.Senha = vSenha.Text;
+                        await Xamarin.Essentials.SecureStorage.SetAsync ("xSenha", vSenha.Text);
                         Global.TipoEmpresa = Result.Tipo;
                         Global.Alteracao = 0;
                         Global.IdUsuario = Result.Id;
