@@ -126,8 +126,8 @@ namespace TelsaNo.ViewModel
             }
             catch (Exception)
             {
-                // Errors return an empty list, which a paging loop would read as the last page.
-                return precos;
+                // Errors are passed on, so a paging loop does not read them as the last page.
+                throw;
             }
         }
         /// <summary>
