@@ -355,8 +355,9 @@ namespace TelsaNo.Server
                 {
                     var docs = s.DadosFiscais.Where(x => x.Empresa == empresa && x.Pedido == pedido).OrderByDescending(x => x.Id).ToList();
                     // An authorised, not cancelled document comes first; otherwise the latest one.
+                    // With none it answers null, which the app reads as not issued.
                     var d = docs.FirstOrDefault(x => x.Cancelada != true && new int?[] { 100, 108, 109, 111 }.Contains(x.WS2)) ?? docs.FirstOrDefault();
-                    return d == null ? Results.NotFound() : Json(d);
+                    return Json(d);
                 }
             });
 

@@ -242,9 +242,14 @@ namespace TelsaNo.Tests
                 Assert.Contains("label lblMensagem: O Pedido 50101 já foi emitido fiscalmente em outro documento fiscal. Impossível emitir novamente!", tela);
                 Assert.Empty(CuponsNoTelefone());
                 Assert.DoesNotContain("DOCUMENTO AUXILIAR", TextoImpresso());
+
+                // A lookup that fails is not taken as "not issued".
+                Xamarin.Essentials.Aparelho.SemInternet = true;
+                Assert.ThrowsAny<Exception>(() => new TelsaNo.ViewModel.DadosFiscaisVM().VerificaSePedidoJaFoiEmitidoFiscalmente(1002, 50102).Wait());
             }
             finally
             {
+                Xamarin.Essentials.Aparelho.SemInternet = false;
                 telefone.Encerrar();
             }
         }

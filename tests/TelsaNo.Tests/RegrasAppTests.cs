@@ -89,6 +89,8 @@ namespace TelsaNo.Tests
         [Fact]
         public void SaveProduto_SubstituiOProdutoSoNaMesmaEmpresa()
         {
+            // As the app does, the data folder is set before the database opens.
+            Models.Global.PathArquivosApp = System.IO.Path.GetTempPath();
             string arquivo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "telsano-produtos-" + Guid.NewGuid().ToString("N") + ".db3");
             var banco = new NFCe.DAL.DataBase(arquivo);
 
@@ -97,6 +99,19 @@ namespace TelsaNo.Tests
             banco.SaveProduto(new NFCe.Model.ProdutoModel { Empresa = 1001, Produto = "P13", PrecoApp = 112 }).Wait();
 
             Assert.Equal(new[] { (1002, 115.0), (1001, 112.0) }, banco.GetProdutos().Result.Select(p => (p.Empresa, p.PrecoApp)));
+        }
+
+        [Fact]
+        public void SaveEntregasLocal_UmaLinhaPorPedidoGravadaAntesDeRetornar()
+        {
+            Models.Global.PathArquivosApp = System.IO.Path.GetTempPath();
+            string arquivo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "telsano-entregas-" + Guid.NewGuid().ToString("N") + ".db3");
+            var banco = new NFCe.DAL.DataBase(arquivo);
+
+            banco.SaveEntregasLocal(new System.Collections.Generic.List<Models.Entregas> { new Models.Entregas { Nota = 8123, Cliente = "ANA" }, new Models.Entregas { Nota = 8123, Cliente = "ANA LUCIA" } }).Wait();
+
+            using (var leitura = new SQLite.SQLiteConnection(arquivo, true))
+                Assert.Equal(new[] { "ANA LUCIA" }, leitura.Table<Models.Entregas>().Select(e => e.Cliente));
         }
 
         [Theory]

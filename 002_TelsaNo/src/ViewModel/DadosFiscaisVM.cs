@@ -9,8 +9,8 @@ namespace TelsaNo.ViewModel
     {
         /// <summary>
         /// True only when the receipt status WS2 is 100, 108, 109 or 111 and the receipt is not
-        /// cancelled. A null WS2 counts as 0, and so does any lookup error, which means the order
-        /// is treated as not issued.
+        /// cancelled. A null WS2 counts as 0. A lookup error is passed on, so the order is not
+        /// taken as not issued.
         /// </summary>
         public async Task<bool> VerificaSePedidoJaFoiEmitidoFiscalmente(int codempresa, int codpedido)
         {
@@ -34,7 +34,7 @@ namespace TelsaNo.ViewModel
             }
             catch (Exception)
             {
-                return false;
+                throw;
             }
 
         }

@@ -212,7 +212,7 @@ namespace TelsaNo.NFCe.DAL
                 // Existing rows for the same Nota are deleted first, so each order keeps a single
                 // delivery row.
                 _database.ExecuteAsync("Delete from Entregas where Nota=?", item.Nota).Wait();
-                _database.InsertOrReplaceAsync(item);
+                _database.InsertOrReplaceAsync(item).Wait();
             }
             return Task.FromResult(0);
         }
